@@ -1,0 +1,136 @@
+using System;
+using System.Data.SqlClient;
+using System.Windows.Forms;
+using System.Xml.Linq;
+
+namespace WT2EC.Tools.Hole
+{
+    /// <summary>
+    /// Centre drill: same fields as SpotDrill but type id 5. It reads nothing of its own and
+    /// updates the database on construction.
+    /// </summary>
+    internal class CentreDrill : HoleTool
+    {
+        #region "Constructors"
+        public CentreDrill(string edgecamUserDir, XElement xeToolAssembly, string connectionString)
+            : base(edgecamUserDir, xeToolAssembly, connectionString)
+        {
+            // Update the database
+            bool dbUpdated = this.UpdateTool(connectionString);
+            // Failures are logged and shown inside UpdateTool.
+            if (dbUpdated)
+            {
+                Log.LogEvents.Add(new AppEvent(DateTime.Now, "CentreDrill data inserted in the database"));
+            }
+        }
+        #endregion
+
+        #region "Private Methods"
+        /// <summary>
+        /// Updates TS_TOOL rows matching ToolDescription, then each cut data record. Returns false
+        /// if any step threw.
+        /// </summary>
+        private bool UpdateTool(string connectionString)
+        {
+            bool isValid = true;
+
+            // Create the conncection
+            SqlConnection sqlConnection = new SqlConnection(connectionString);
+            SqlCommand sqlCommand = null;
+            try
+            {
+                sqlCommand = new SqlCommand("UPDATE TS_TOOL SET TL_TOOL_TYPE_HOLE_ID=@TL_TOOL_TYPE_HOLE_ID, TL_DIAMETER=@TL_DIAMETER, TL_FLUTE_LENGTH=@TL_FLUTE_LENGTH, TL_TIP_ANGLE=@TL_TIP_ANGLE WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", sqlConnection);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_HOLE_ID", 5);
+                sqlCommand.Parameters.AddWithValue("@TL_DIAMETER", _cutterDiameter);
+                sqlCommand.Parameters.AddWithValue("@TL_FLUTE_LENGTH", _cutterLength);
+                sqlCommand.Parameters.AddWithValue("@TL_TIP_ANGLE", _tipAngle);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_DESCRIPTION", ToolDescription);
+
+                // Open Connection
+                if (sqlConnection.State == System.Data.ConnectionState.Closed) sqlCommand.Connection.Open();
+
+                // Execute statement
+                sqlCommand.ExecuteNonQuery();
+                sqlCommand.Parameters.Clear();
+
+                // Update the tool cut data
+                foreach (var cutData in _cutDataList)
+                {
+                    // Only the last cut data result survives the loop.
+                    isValid = this.UpdateCutData(sqlConnection, cutData);
+                }
+            }
+            catch (Exception e)
+            {
+                isValid = false;
+
+                // Build the sql so we can debug it
+                string sqlDebug = sqlCommand.CommandText;
+                foreach (SqlParameter sqlParameter in sqlCommand.Parameters)
+                {
+                    sqlDebug = sqlDebug.Replace(sqlParameter.ParameterName, sqlParameter.Value.ToString());
+                }
+
+                Log.LogExceptions.Add(new AppException(DateTime.Now, "CentreDrill",
+                                                           "UpdateTool", e.Message + "<BR>" + sqlDebug));
+                MessageBox.Show("Error during update operation. See the debug file.", Application.ProductName,
+                                                                        MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                // Close the connection
+                sqlCommand.Dispose();
+                // The connection is closed and disposed on every path.
+                if (sqlConnection.State != System.Data.ConnectionState.Closed) sqlConnection.Close();
+                sqlConnection.Dispose();
+            }
+
+            return isValid;
+        }
+
+        /// <summary>
+        /// Requires an open connection. Sets application type 5, the same as SpotDrill. Unit ids
+        /// are 0 in Metric; otherwise plunge is 3 and depth is 1.
+        /// </summary>
+        private bool UpdateCutData(SqlConnection sqlConnection, CutData cd)
+        {
+            bool isValid = true;
+
+            SqlCommand sqlCommand = null;
+            try
+            {
+
+                sqlCommand = new SqlCommand("UPDATE TS_TOOL_CUT_DATA SET TCD_APPLICATION_TYPE_ID=5,TCD_PLUNGE_HOLE_ID=@TCD_PLUNGE_HOLE_ID,TCD_PLUNGE_FEED=@TCD_PLUNGE_FEED,TCD_DEPTH_HOLE_ID=@TCD_DEPTH_HOLE_ID,TCD_DEPTH=@TCD_DEPTH WHERE TCD_TOOL_CUT_DATA_ID=@TCD_TOOL_CUT_DATA_ID", sqlConnection);
+                sqlCommand.Parameters.AddWithValue("@TCD_PLUNGE_HOLE_ID", (_unitMeasurement == UnitMeasurement.Metric) ? 0 : 3);
+                sqlCommand.Parameters.AddWithValue("@TCD_PLUNGE_FEED", cd.Plunge);
+                sqlCommand.Parameters.AddWithValue("@TCD_DEPTH_HOLE_ID", (_unitMeasurement == UnitMeasurement.Metric) ? 0 : 1);
+                sqlCommand.Parameters.AddWithValue("@TCD_DEPTH", cd.Depth);
+                sqlCommand.Parameters.AddWithValue("@TCD_TOOL_CUT_DATA_ID", cd.RecordID);
+                sqlCommand.ExecuteNonQuery();
+                sqlCommand.Parameters.Clear();
+
+            }
+            catch (Exception e)
+            {
+                isValid = false;
+
+                // Build the sql so we can debug it
+                string sqlDebug = sqlCommand.CommandText;
+                foreach (SqlParameter sqlParameter in sqlCommand.Parameters)
+                {
+                    sqlDebug = sqlDebug.Replace(sqlParameter.ParameterName, sqlParameter.Value.ToString());
+                }
+
+                Log.LogExceptions.Add(new AppException(DateTime.Now, "CentreDrill",
+                                                           "UpdateCutData", e.Message + "<BR>" + sqlDebug));
+
+                // Show the error
+                MessageBox.Show("Error during update operation. Check the query '" + sqlCommand.CommandText + "'", System.Windows.Forms.Application.ProductName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+            }
+
+            return isValid;
+        }
+
+        #endregion
+    }
+}

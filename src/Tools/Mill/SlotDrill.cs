@@ -1,0 +1,75 @@
+using System;
+using System.Data.SqlClient;
+using System.Windows.Forms;
+using System.Xml.Linq;
+
+namespace WT2EC.Tools.Mill
+{
+    /// <summary>
+    /// Slot drill, mill type 3. It writes only the diameter, flute length and centre-cutting values
+    /// parsed by the base class.
+    /// </summary>
+    internal class SlotDrill : MillTool
+    {
+        public SlotDrill(string edgecamUserDir, XElement xeToolAssembly, string connectionString)
+            : base(edgecamUserDir, xeToolAssembly, connectionString)
+        {
+            // Runs after the base update, so TS_TOOL is written twice for this tool.
+            if (UpdateTool(connectionString))
+            {
+                Log.LogEvents.Add(new AppEvent(DateTime.Now, "SlotDrill data inserted in the database"));
+            }
+        }
+
+        /// <summary>
+        /// Matches rows on TL_TOOL_DESCRIPTION, so every row with that description is overwritten.
+        /// </summary>
+        private bool UpdateTool(string connectionString)
+        {
+            var result = true;
+            var sqlConnection = new SqlConnection(connectionString);
+            SqlCommand sqlCommand = null;
+            try
+            {
+                sqlCommand =
+                    new SqlCommand(
+                        "UPDATE TS_TOOL SET TL_TOOL_TYPE_MILL_ID=@TL_TOOL_TYPE_MILL_ID, TL_DIAMETER=@TL_DIAMETER, TL_FLUTE_LENGTH=@TL_FLUTE_LENGTH, TL_CENTRE_CUTTING=@TL_CENTRE_CUTTING WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION",
+                        sqlConnection);
+
+                // 3 is the mill type id for slot drills, as used across these classes.
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", 3);
+                sqlCommand.Parameters.AddWithValue("@TL_DIAMETER", _cutterDiameter);
+                sqlCommand.Parameters.AddWithValue("@TL_FLUTE_LENGTH", _cutterLength);
+                sqlCommand.Parameters.AddWithValue("@TL_CENTRE_CUTTING", _centreCuttingEnabled);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_DESCRIPTION", ToolDescription);
+
+                sqlCommand.Connection.Open();
+                sqlCommand.ExecuteNonQuery();
+                sqlCommand.Parameters.Clear();
+            }
+            catch (Exception ex)
+            {
+                result = false;
+                // Parameter values are put in place of their names so the logged query shows the
+                // actual values.
+                var cmdText = sqlCommand.CommandText;
+                foreach (SqlParameter sp in sqlCommand.Parameters)
+                {
+                    cmdText = cmdText.Replace(sp.ParameterName, sp.Value.ToString());
+                }
+                Log.LogExceptions.Add(new AppException(DateTime.Now, "SlotDrill", "UpdateTool", ex.Message + "<BR>" + cmdText));
+                MessageBox.Show("Error during update operation. See the debug file.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                sqlCommand?.Dispose();
+                if (sqlConnection.State != System.Data.ConnectionState.Closed)
+                {
+                    sqlConnection.Close();
+                }
+                sqlConnection?.Dispose();
+            }
+            return result;
+        }
+    }
+}
