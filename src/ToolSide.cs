@@ -6,6 +6,8 @@ namespace WT2EC
     enum ToolSide
     {
         End,
-        Side
+        Side,
+        Left,
+        Right
     }
 }

@@ -74,7 +74,7 @@ namespace WT2EC.Tools.Mill
                 double _toolSmallDiameter = (_yOffset + Math.Sqrt(_ProfileRadius * _ProfileRadius - (_cutterLength - _CWidth) * (_cutterLength - _CWidth))) * 2;
 
                 sqlCommand = new SqlCommand(query, sqlConnection);
-                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)ToolTypeMill.BarrelMill);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)MillToolType.Barrel);
                 sqlCommand.Parameters.AddWithValue("@TL_DIAMETER", _toolDiameter);
                 sqlCommand.Parameters.AddWithValue("@TL_SMALL_DIAMETER", _toolSmallDiameter);
                 sqlCommand.Parameters.AddWithValue("@TL_CORNER_RADIUS", _cutterRadius);

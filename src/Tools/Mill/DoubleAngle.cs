@@ -64,7 +64,7 @@ namespace WT2EC.Tools.Mill
                 _IncludedAngle = 180 - (_IncludedAngle * 2);
 
                 sqlCommand = new SqlCommand(query, sqlConnection);
-                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)ToolTypeMill.DoubleAngleMill);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)MillToolType.DoubleAngle);
                 // The stored diameter is the largest diameter, not the base cutter diameter.
                 sqlCommand.Parameters.AddWithValue("@TL_DIAMETER", _MaxDiameter);
                 sqlCommand.Parameters.AddWithValue("@TL_FLUTE_LENGTH", _cutterLength);

@@ -51,7 +51,7 @@ namespace WT2EC.Tools.Mill
                 _IncludedAngle -= 90;
 
                 sqlCommand = new SqlCommand(query, sqlConnection);
-                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)ToolTypeMill.DovetailMill);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)MillToolType.Dovetail);
                 sqlCommand.Parameters.AddWithValue("@TL_DIAMETER", _cutterDiameter);
                 sqlCommand.Parameters.AddWithValue("@TL_CORNER_RADIUS", _cutterRadius);
                 sqlCommand.Parameters.AddWithValue("@TL_FLUTE_LENGTH", _cutterLength);

@@ -59,7 +59,7 @@ namespace WT2EC.Tools.Mill
                 string query = "UPDATE TS_TOOL SET TL_TOOL_TYPE_MILL_ID=@TL_TOOL_TYPE_MILL_ID, TL_SMALL_DIAMETER=@TL_SMALL_DIAMETER, TL_CONVEX_TIP_RADIUS=@TL_CONVEX_TIP_RADIUS, TL_FLUTE_LENGTH=@TL_FLUTE_LENGTH, TL_CORNER_RADIUS=@TL_CORNER_RADIUS WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION";
 
                 sqlCommand = new SqlCommand(query, sqlConnection);
-                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)ToolTypeMill.LensMill);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)MillToolType.Lens);
                 // The base cutter diameter is written as the small diameter; the large diameter
                 // column is left unchanged.
                 sqlCommand.Parameters.AddWithValue("@TL_SMALL_DIAMETER", _cutterDiameter);
