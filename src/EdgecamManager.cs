@@ -712,7 +712,7 @@ namespace WT2EC
                     }
                     if (string.IsNullOrEmpty(materialId))
                     {
-                        commandText = "INSERT INTO TS_MATERIAL_STD (MSTD_MATERIAL_DESC, MSTD_STANDARD_TYPE_ID, MSTD_VALUE) VALUES (@MSTD_MATERIAL_DESC, 2, @MSTD_VALUE)";
+                        commandText = "INSERT INTO TS_MATERIAL_STD (MSTD_MATERIAL_DESC, MSTD_STANDARD_TYPE_ID, MSTD_VALUE) VALUES (@MSTD_MATERIAL_DESC, 3, @MSTD_VALUE)";
                     }
                     else
                     {

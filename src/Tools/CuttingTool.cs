@@ -288,7 +288,7 @@ namespace WT2EC.Tools
                 // Tool Cut Data table
                 sqlCommand = new SqlCommand("INSERT INTO TS_TOOL_CUT_DATA (TCD_TOOL_DESC, TCD_MATERIAL_DESC, TCD_SPEED, TCD_JOB_DESC, TCD_APPLICATION_TYPE_ID) VALUES (@TCD_TOOL_DESC, @TCD_MATERIAL_DESC, @TCD_SPEED, '<All Kit>', 0)", sqlConnection);
                 sqlCommand.Parameters.AddWithValue("@TCD_TOOL_DESC", WinToolID);
-                sqlCommand.Parameters.AddWithValue("@TCD_MATERIAL_DESC", cd.Description);
+                sqlCommand.Parameters.AddWithValue("@TCD_MATERIAL_DESC", cd.Description ?? String.Empty);
                 sqlCommand.Parameters.AddWithValue("@TCD_SPEED", cd.Speed);
                 sqlCommand.ExecuteNonQuery();
                 sqlCommand.Parameters.Clear();
@@ -334,7 +334,7 @@ namespace WT2EC.Tools
             {
                 // Cut Data Table
                 sqlCommand = new SqlCommand("UPDATE TS_TOOL_CUT_DATA SET TCD_MATERIAL_DESC=@TCD_MATERIAL_DESC,TCD_JOB_DESC='<All Kit>' WHERE TCD_TOOL_CUT_DATA_ID=@TCD_TOOL_CUT_DATA_ID", sqlConnection);
-                sqlCommand.Parameters.AddWithValue("@TCD_MATERIAL_DESC", cd.Description);
+                sqlCommand.Parameters.AddWithValue("@TCD_MATERIAL_DESC", cd.Description ?? String.Empty);
                 sqlCommand.Parameters.AddWithValue("@TCD_TOOL_CUT_DATA_ID", cd.RecordID);
                 sqlCommand.ExecuteNonQuery();
                 sqlCommand.Parameters.Clear();
