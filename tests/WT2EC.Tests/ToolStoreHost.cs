@@ -105,18 +105,21 @@ namespace WT2EC.Tests
                 .Select(i => new XElement("DataField", new XAttribute("name", nameValues[2 * i]), new XAttribute("value", nameValues[2 * i + 1])))
                 .ToArray();
 
-        /// <summary>Runs without the registry value, then puts it back.</summary>
-        public static void WithoutValue(RegistryKey root, string key, string name, Action run)
+        /// <summary>Runs with the registry value set to value (none when null), then puts it back.</summary>
+        public static void WithValue(RegistryKey root, string key, string name, object value, Action run)
         {
-            object value = root.OpenSubKey(key).GetValue(name);
-            root.OpenSubKey(key, true).DeleteValue(name);
+            object saved = root.OpenSubKey(key).GetValue(name);
+            if (value == null)
+                root.OpenSubKey(key, true).DeleteValue(name);
+            else
+                root.OpenSubKey(key, true).SetValue(name, value);
             try
             {
                 run();
             }
             finally
             {
-                root.OpenSubKey(key, true).SetValue(name, value);
+                root.OpenSubKey(key, true).SetValue(name, saved);
             }
         }
 
