@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
+using Microsoft.Win32;
 using Xunit;
 using static WT2EC.Tests.ToolStoreHost;
 
@@ -79,6 +80,10 @@ namespace WT2EC.Tests
         public void DebugReport_ShowsParametersFoldersReleaseDatabaseAndEvents()
         {
             ToolStoreHost host = new ToolStoreHost();
+            // Mono writes registry changes to disk a moment later; the program started here reads the disk.
+            Registry.CurrentUser.OpenSubKey(LocationKey).Flush();
+            Registry.CurrentUser.OpenSubKey(@"Software\WinTool\WT-Edgecam-Interface").Flush();
+            Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\WT-Edgecam-Interface.exe").Flush();
             string arguments = "/U:" + host.UserDir + " /REL:" + Release + " /A:ImportTool /T:1001";
             using (Process program = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WT2EC.exe"), arguments) { UseShellExecute = false }))
                 Assert.True(program.WaitForExit(60000));
