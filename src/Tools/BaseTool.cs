@@ -22,7 +22,6 @@ namespace WT2EC.Tools
         /// Inch unless the assembly has a "Unit" field with the value Metric.
         /// </summary>
         protected UnitMeasurement _unitMeasurement;
-        private string _toolComment;
 
         public string WinToolID { get; }
         public string ToolDescription { get; }
@@ -59,10 +58,9 @@ namespace WT2EC.Tools
                 }
             // Edgecam reserves some characters in tool names, e.g. "D10*30" is stored as "D10{42}30".
             ToolDescription = string.Format(Properties.Settings.Default.ToolDescriptionFormat, EdgecamManager.ConvertSpecialCharacters(description));
-            _toolComment = string.Format(Properties.Settings.Default.ToolCommentFormat, WinToolID, description);
 
             // insert data
-            if (InsertTool(connectionString, category))
+            if (InsertTool(connectionString, category, string.Format(Properties.Settings.Default.ToolCommentFormat, WinToolID, description)))
                 Log.LogEvents.Add(new AppEvent(DateTime.Now, "Tool \"" + ToolDescription + "\" found or created in the database"));
         }
 
@@ -71,7 +69,7 @@ namespace WT2EC.Tools
         /// when they are missing; existing rows are left as they are.
         /// </summary>
         /// <returns>Success indicator</returns>
-        private bool InsertTool(string connectionString, ToolCategory category)
+        private bool InsertTool(string connectionString, ToolCategory category, string toolComment)
         {
             bool toolDataSaved = true;
             if (String.IsNullOrEmpty(connectionString))
@@ -92,7 +90,7 @@ namespace WT2EC.Tools
                 {
                     sqlCommand = new SqlCommand("INSERT INTO TS_TOOL (TL_TOOL_DESCRIPTION, TL_COMMENT, TL_CATEGORY_ID, TL_UNITS_ID) VALUES (@TL_TOOL_DESCRIPTION, @TL_COMMENT, @TL_CATEGORY_ID, @TL_UNITS_ID)", sqlConnection);
                     sqlCommand.Parameters.AddWithValue("@TL_TOOL_DESCRIPTION", ToolDescription);
-                    sqlCommand.Parameters.AddWithValue("@TL_COMMENT", _toolComment);
+                    sqlCommand.Parameters.AddWithValue("@TL_COMMENT", toolComment);
                     sqlCommand.Parameters.AddWithValue("@TL_CATEGORY_ID", (int)category);
                     sqlCommand.Parameters.AddWithValue("@TL_UNITS_ID", (int)_unitMeasurement);
                     sqlCommand.ExecuteNonQuery();
