@@ -529,7 +529,7 @@ namespace WT2EC
 
         /// <summary>
         /// Inserts or updates the material row and then one standard-code row for each code that
-        /// has a value. Every row is matched on the description with LIKE. Returns false after
+        /// has a value. Every row is matched on the exact description. Returns false after
         /// logging and showing an error; an empty connection string returns false before any
         /// connection is made.
         /// </summary>
@@ -548,10 +548,8 @@ namespace WT2EC
             {
                 oConn.Open();
                 /******** INSERT MATERIAL ********/
-                string commandText = "SELECT MAT_MATERIAL_ID FROM TS_MATERIAL WHERE MAT_MATERIAL_DESCRIPTION LIKE @MAT_MATERIAL_DESCRIPTION";
+                string commandText = "SELECT MAT_MATERIAL_ID FROM TS_MATERIAL WHERE MAT_MATERIAL_DESCRIPTION=@MAT_MATERIAL_DESCRIPTION";
                 oCmd = new SqlCommand(commandText, oConn);
-                // LIKE treats '%' and '_' in the description as wildcards, and ExecuteScalar
-                // returns only the first row, so a pattern can match a different material's id.
                 _ = oCmd.Parameters.AddWithValue("@MAT_MATERIAL_DESCRIPTION", material.Description ?? string.Empty);
                 object tmpResult = oCmd.ExecuteScalar();
                 // A row with a NULL id gives DBNull, whose ToString is empty, so it is treated
@@ -581,7 +579,7 @@ namespace WT2EC
                 oCmd.ExecuteNonQuery();
 
                 /******** INSERT STANDARD MATERIAL *********/
-                string partialCommandText = "SELECT MSTD_MATERIAL_STD_ID FROM TS_MATERIAL_STD WHERE MSTD_MATERIAL_DESC LIKE @MSTD_MATERIAL_DESC AND MSTD_STANDARD_TYPE_ID=";
+                string partialCommandText = "SELECT MSTD_MATERIAL_STD_ID FROM TS_MATERIAL_STD WHERE MSTD_MATERIAL_DESC=@MSTD_MATERIAL_DESC AND MSTD_STANDARD_TYPE_ID=";
                 // Each code is handled in the same order: look up the row by description and
                 // standard type id, then insert or update. The type id in the lookup and in the
                 // insert must stay the same, or every run adds a new row.

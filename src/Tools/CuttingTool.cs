@@ -217,24 +217,20 @@ namespace WT2EC.Tools
                     // -1 marks "no row found yet" and decides whether to insert or update below.
                     cutData.RecordID = -1;
                     // Checks if record exists
-                    sqlCommand = new SqlCommand("SELECT TCD_TOOL_CUT_DATA_ID FROM TS_TOOL_CUT_DATA WHERE TCD_TOOL_DESC LIKE @TCD_TOOL_DESC AND TCD_MATERIAL_DESC LIKE @TCD_MATERIAL_DESC", sqlConnection);
+                    sqlCommand = new SqlCommand("SELECT TCD_TOOL_CUT_DATA_ID FROM TS_TOOL_CUT_DATA WHERE TCD_TOOL_DESC=@TCD_TOOL_DESC AND TCD_MATERIAL_DESC=@TCD_MATERIAL_DESC", sqlConnection);
                     // The tool's cut data rows are keyed by WinToolID stored in the tool
                     // description column.
                     sqlCommand.Parameters.AddWithValue("@TCD_TOOL_DESC", WinToolID);
-                    // LIKE means that % or _ in a material description act as wildcards, so one
-                    // lookup can match a different material's row.
                     sqlCommand.Parameters.AddWithValue("@TCD_MATERIAL_DESC", cutData.Description ?? String.Empty);
                     // ExecuteScalar returns null when no row matches; a DBNull result would make
                     // the int cast below throw.
                     object cdID = sqlCommand.ExecuteScalar();
                     if (cdID != null)
                         cutData.RecordID = (int)cdID;
-                    // The flag takes only the result of the last row, so an earlier failure is
-                    // overwritten by a later success.
                     if (cutData.RecordID == -1)
-                        toolDataSaved = InsertCutData(sqlConnection, ref cutData);
+                        toolDataSaved &= InsertCutData(sqlConnection, ref cutData);
                     else
-                        toolDataSaved = UpdateCutData(sqlConnection, cutData);
+                        toolDataSaved &= UpdateCutData(sqlConnection, cutData);
                     // Writing the entry back keeps the RecordID set by InsertCutData, which takes
                     // it by ref.
                     _cutDataList[i] = cutData;

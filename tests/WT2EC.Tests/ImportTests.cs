@@ -65,10 +65,32 @@ namespace WT2EC.Tests
         }
 
         [Fact]
+        public void MillFamily_TaperWritesItsIncludedAngle_AndAThreadmillWithoutPitchIsWritten()
+        {
+            ToolStoreHost host = new ToolStoreHost();
+            host.EditLibrary(library =>
+            {
+                ToolAssembly(library, "1005").Add(Fields("SumArcInfluence", "12.5"));
+                ToolAssembly(library, "1022").Element("PartCut").RemoveNodes();
+            });
+            host.Run(SelectedAction.ImportTool, "1005");
+            host.Run(SelectedAction.ImportTool, "1022");
+
+            Assert.Empty(Log.LogExceptions);
+            // Diameters 10 and 6 over a flute length of 20: twice atan(2 / 20).
+            AssertRow(host.Row("SELECT * FROM TS_TOOL WHERE TL_TOOL_DESCRIPTION='Taper D6-D10'"), "TL_TOOL_TYPE_MILL_ID", 4, "TL_DIAMETER", 10.0, "TL_SMALL_DIAMETER", 6.0,
+                "TL_INCLUDED_ANGLE", 2 * Math.Atan(0.1) * 180 / Math.PI, "TL_SHANK_LENGTH", 50.0);
+            AssertRow(host.Row("SELECT * FROM TS_TOOL WHERE TL_TOOL_DESCRIPTION='Threadmill M10x1.5'"), "TL_TOOL_TYPE_MILL_ID", 8, "TL_THREAD", 0.0, "TL_NUMBER_OF_THREAD_TEETH", 0);
+        }
+
+        [Fact]
         public void HoleFamily_TapWritesThreadAndCutData()
         {
             ToolStoreHost host = new ToolStoreHost();
+            host.EditLibrary(library => Field(ToolAssembly(library, "1003"), "SumArcInfluence").Value = "0.5");
             host.Run(SelectedAction.ImportTool, "1003");
+
+            Assert.Empty(Log.LogExceptions);
 
             AssertRow(host.Row("SELECT * FROM TS_TOOL"), "TL_TOOL_DESCRIPTION", "Tap M8{42}1.25", "TL_CATEGORY_ID", 2, "TL_TOOL_TYPE_HOLE_ID", 2, "TL_DIAMETER", 8.0, "TL_THREAD", 1.25,
                 "TL_TIP_ANGLE", 120.0, "TL_THREAD_STORED_ID", 1, "TL_FLUTE_LENGTH", 20.0, "TL_TEETH", 3, "TL_SHANK_LENGTH", 70.0, "TL_SHANK_WIDTH", 6.0, "TL_SHANK_VISIBILITY", true);
@@ -167,6 +189,19 @@ namespace WT2EC.Tests
                 .Select(row => Convert.ToInt32(row["MSTD_STANDARD_TYPE_ID"]) + "=" + row["MSTD_VALUE"]);
             Assert.Equal(new[] { "1=080M46", "3=1673", "6=1.0503", "7=XC45", "8=C45", "10=S45C" }, steel);
             Assert.Equal(9, host.Count("TS_MATERIAL_STD"));
+
+            // An underscore in a description is a character of its own, not a wildcard.
+            host.EditLibrary(library =>
+            {
+                library.Element("Materials").Add(new XElement("Material", Fields("Description", "Steel_C45", "DIN", "1.1191")));
+                ToolAssembly(library, "1001").Element("CutDataSet").Add(new XElement("CutData", Fields("MatDesc", "Steel_C45", "S", "2000")));
+            });
+            host.Run(SelectedAction.ImportTool, "1001");
+
+            Assert.Equal(new[] { "Steel_C45", "Aluminium AlMg3", "Steel C45" }, host.Rows("SELECT * FROM TS_MATERIAL ORDER BY 1 DESC").Select(row => row["MAT_MATERIAL_DESCRIPTION"]));
+            Assert.Equal(new[] { "Steel C45=1.0503", "Steel_C45=1.1191" }, host.Rows("SELECT * FROM TS_MATERIAL_STD WHERE MSTD_STANDARD_TYPE_ID=6 AND MSTD_MATERIAL_DESC LIKE 'Steel%' ORDER BY 1")
+                .Select(row => row["MSTD_MATERIAL_DESC"] + "=" + row["MSTD_VALUE"]));
+            Assert.Equal(new[] { "Steel C45", "Aluminium AlMg3", "Steel_C45" }, host.Rows("SELECT * FROM TS_TOOL_CUT_DATA ORDER BY 1").Select(row => row["TCD_MATERIAL_DESC"]));
         }
 
         [Fact]

@@ -56,8 +56,7 @@ namespace WT2EC.Tools.Hole
                 // Update the tool cut data
                 foreach (var cutData in _cutDataList)
                 {
-                    // Only the last cut data result survives the loop.
-                    isValid = this.UpdateCutData(sqlConnection, cutData);
+                    isValid &= this.UpdateCutData(sqlConnection, cutData);
                 }
             }
             catch (Exception e)

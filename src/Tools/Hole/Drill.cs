@@ -77,7 +77,7 @@ namespace WT2EC.Tools.Hole
                 //----------------------------
                 //Database: TOOL CUT DATA
                 foreach (CutData cutData in _cutDataList)
-                    result = UpdateCutData(sqlConnection, cutData);
+                    result &= UpdateCutData(sqlConnection, cutData);
                 //--------------------------- 
             }
             catch (Exception ex)

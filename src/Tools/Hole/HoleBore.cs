@@ -143,9 +143,7 @@ namespace WT2EC.Tools.Hole
                 // Update the tool cut data
                 foreach (var cutData in _cutDataList)
                 {
-                    // Overwritten on each pass, so only the result of the last cut data record
-                    // reaches the caller.
-                    isValid = this.UpdateCutData(sqlConnection, cutData);
+                    isValid &= this.UpdateCutData(sqlConnection, cutData);
                 }
             }
             catch (Exception e)

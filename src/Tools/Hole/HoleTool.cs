@@ -57,9 +57,7 @@ namespace WT2EC.Tools.Hole
                         _cutterDiameter = Convert.ToDouble(xse.Attribute("value").Value);
                         break;
                     case "SumArcInfluence":
-                        // Convert.ToInt32 rejects fractional text such as "12.5" with a
-                        // FormatException.
-                        _rotationAngle = Convert.ToInt32(xse.Attribute("value").Value);
+                        _rotationAngle = Convert.ToDouble(xse.Attribute("value").Value);
                         break;
                     case "Teeth":
                         _teethNumber = Convert.ToInt32(xse.Attribute("value").Value);
@@ -204,7 +202,7 @@ namespace WT2EC.Tools.Hole
                 //----------------------------
                 //Database: TOOL CUT DATA
                 foreach (CutData cutData in _cutDataList)
-                    result = UpdateCutData(sqlConnection, cutData);
+                    result &= UpdateCutData(sqlConnection, cutData);
                 //--------------------------- 
             }
             catch (Exception ex)

@@ -48,8 +48,8 @@ namespace WT2EC.Tools.Hole
 
         #region "Private Methods"
         /// <summary>
-        /// Updates TS_TOOL by ToolDescription, then every cut data record on one connection. Only
-        /// the last cut data result is returned.
+        /// Updates TS_TOOL by ToolDescription, then every cut data record on one connection. Returns
+        /// false if any step failed.
         /// </summary>
         private bool UpdateTool(string connectionString)
         {
@@ -78,9 +78,7 @@ namespace WT2EC.Tools.Hole
                 // Update the tool cut data
                 foreach (var cutData in _cutDataList)
                 {
-                    // The previous result is replaced, so an earlier failure can be masked by a
-                    // later success.
-                    isValid = this.UpdateCutData(sqlConnection, cutData);
+                    isValid &= this.UpdateCutData(sqlConnection, cutData);
                 }
             }
             catch (Exception e)

@@ -56,8 +56,7 @@ namespace WT2EC.Tools.Hole
                 // Update the tool cut data
                 foreach (var cutData in _cutDataList)
                 {
-                    // Overwritten on each pass, so only the last record's result is returned.
-                    isValid = this.UpdateCutData(sqlConnection, cutData);
+                    isValid &= this.UpdateCutData(sqlConnection, cutData);
                 }
             }
             catch (Exception e)

@@ -75,8 +75,8 @@ namespace WT2EC.Tools.Hole
                 foreach (var cutData in _cutDataList)
                 {
                     // Only the record id is passed on, because tap cut data stores no feed or
-                    // depth. Only the last result is kept.
-                    isValid = this.UpdateCutData(sqlConnection, cutData.RecordID);
+                    // depth.
+                    isValid &= this.UpdateCutData(sqlConnection, cutData.RecordID);
                 }
             }
             catch (Exception e)

@@ -16,8 +16,7 @@ namespace WT2EC.Tools.Mill
 
         protected bool _centreCuttingEnabled;
         /// <summary>
-        /// Read from SumArcInfluence through Convert.ToInt32, so a fractional value in the XML
-        /// throws a FormatException.
+        /// Read from SumArcInfluence.
         /// </summary>
         public double OrientionAngle { get; }
 
@@ -40,7 +39,7 @@ namespace WT2EC.Tools.Mill
                         _cutterDiameter = Convert.ToDouble(xeGeometry.Attribute("value").Value);
                         break;
                     case "SumArcInfluence":
-                        OrientionAngle = Convert.ToInt32(xeGeometry.Attribute("value").Value);
+                        OrientionAngle = Convert.ToDouble(xeGeometry.Attribute("value").Value);
                         break;
                     case "Teeth":
                         _teethNumber = Convert.ToInt32(xeGeometry.Attribute("value").Value);
@@ -149,11 +148,11 @@ namespace WT2EC.Tools.Mill
                 sqlCommand.ExecuteNonQuery();
                 sqlCommand.Parameters.Clear();
 
-                // Each iteration overwrites result, so the return value reflects only the last
-                // cut-data row. That row's own errors are caught inside UpdateCutData.
+                // Each row's own errors are caught inside UpdateCutData; any failed row makes the
+                // return value false.
                 foreach (CutData cutdata in _cutDataList)
                 {
-                    result = UpdateCutData(sqlConnection, cutdata);
+                    result &= UpdateCutData(sqlConnection, cutdata);
                 }
             }
             catch (Exception ex)

@@ -62,10 +62,10 @@ namespace WT2EC.Tools.Mill
                 const string cmdtext =
                     "UPDATE TS_TOOL SET TL_TOOL_TYPE_MILL_ID=@TL_TOOL_TYPE_MILL_ID, TL_DIAMETER=@TL_DIAMETER, TL_FLUTE_LENGTH=@TL_FLUTE_LENGTH, TL_SMALL_DIAMETER=@TL_SMALL_DIAMETER, TL_CORNER_RADIUS=@TL_CORNER_RADIUS, TL_CENTRE_CUTTING=@TL_CENTRE_CUTTING, TL_TAPER_PARAM_DERIVED_ID=1, TL_INCLUDED_ANGLE=@TL_INCLUDED_ANGLE WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION";
 
-                // This is the arctangent of the diameter difference over the flute length,
-                // converted to degrees. Example: 20 and 10 over a length of 10 gives atan(1),
-                // which is 45. A zero length gives 90, or NaN if the diameters are equal.
-                var TL_INCLUDED_ANGLE = (Math.Atan((_cutterDiameter - _cutterSmallDiameter) / _cutterLength) * 180) / Math.PI;
+                // Twice the arctangent of half the diameter difference over the flute length,
+                // converted to degrees. Example: 20 and 10 over a length of 5 gives 2 * atan(1),
+                // which is 90. A zero length gives 180, or NaN if the diameters are equal.
+                var TL_INCLUDED_ANGLE = (2 * Math.Atan((_cutterDiameter - _cutterSmallDiameter) / 2 / _cutterLength) * 180) / Math.PI;
 
                 sqlCommand = new SqlCommand(cmdtext, sqlConnection);
 

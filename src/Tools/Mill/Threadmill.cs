@@ -52,9 +52,8 @@ namespace WT2EC.Tools.Mill
                     _threadPitch = Convert.ToDouble(xeChildTool.Attribute("value").Value);
             }
             // A flute length of 12 and a pitch of 1.5 give 8 teeth. Convert.ToInt32 rounds halves
-            // to even, so 2.5 becomes 2. A pitch of 0 divides to Infinity or NaN and throws
-            // OverflowException here.
-            _threadTeeth = Convert.ToInt32(_cutterLength / _threadPitch);
+            // to even, so 2.5 becomes 2. Without a pitch no teeth are counted.
+            _threadTeeth = _threadPitch != 0 ? Convert.ToInt32(_cutterLength / _threadPitch) : 0;
             if(UpdateTool(connectionString))
                 Log.LogEvents.Add(new AppEvent(DateTime.Now, "Threadmill data inserted in the database"));
         }

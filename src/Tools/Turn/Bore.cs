@@ -78,10 +78,9 @@ namespace WT2EC.Tools.Turn
                 command.ExecuteNonQuery();
                 command.Parameters.Clear();
 
-                // Only the outcome of the last cut-data row decides the value returned.
                 foreach (CutData cd in _cutDataList)
                 {
-                    succeeded = UpdateCutData(sqlConnection, cd);
+                    succeeded &= UpdateCutData(sqlConnection, cd);
                 }
             }
             catch (Exception ex)

@@ -88,11 +88,9 @@ namespace WT2EC.Tools.Turn
                 command.ExecuteNonQuery();
                 command.Parameters.Clear();
 
-                // The value of succeeded after this loop comes from the last cut-data row
-                // processed.
                 foreach (CutData cd in _cutDataList)
                 {
-                    succeeded = UpdateCutData(sqlConnection, cd);
+                    succeeded &= UpdateCutData(sqlConnection, cd);
                 }
             }
             catch (Exception ex)

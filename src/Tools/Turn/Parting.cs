@@ -76,7 +76,7 @@ namespace WT2EC.Tools.Turn
 
                 // Cut data
                 foreach (CutData cd in _cutDataList)
-                    toolDataSaved = UpdateCutData(sqlConnection,cd);
+                    toolDataSaved &= UpdateCutData(sqlConnection,cd);
             }
             catch (Exception ex)
             {

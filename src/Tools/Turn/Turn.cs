@@ -82,10 +82,9 @@ namespace WT2EC.Tools.Turn
                 command.ExecuteNonQuery();
                 command.Parameters.Clear();
 
-                // The value returned reflects only the last cut-data row.
                 foreach (CutData cd in _cutDataList)
                 {
-                    succeeded = UpdateCutData(sqlConnection, cd);
+                    succeeded &= UpdateCutData(sqlConnection, cd);
                 }
             }
             catch (Exception ex)

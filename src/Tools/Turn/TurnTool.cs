@@ -258,10 +258,8 @@ namespace WT2EC.Tools.Turn
                 sqlCommand.ExecuteNonQuery();
                 sqlCommand.Parameters.Clear();
 
-                // Only the last cut-data result is kept, so an earlier failure is hidden if a
-                // later row succeeds.
                 foreach(CutData cd in _cutDataList)
-                    result = UpdateCutData(sqlConnection, cd);
+                    result &= UpdateCutData(sqlConnection, cd);
              }
             catch (Exception ex)
             {
