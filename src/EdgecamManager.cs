@@ -382,12 +382,11 @@ namespace WT2EC
                 }
                 // With more than one assembly the macro file is replaced by an empty one, so the
                 // per-tool entry written for the last tool does not remain. With exactly one
-                // assembly that entry is left in place. The stream returned by File.Create is not
-                // disposed here.
+                // assembly that entry is left in place.
                 if (doc.Root.Element("ToolAssemblies").Elements().Count() > 1)
                 {
                     File.Delete(edgecamMacroAppFilePath);
-                    _ = File.Create(edgecamMacroAppFilePath);
+                    File.Create(edgecamMacroAppFilePath).Dispose();
                     // The "Operation completed" box is shown only for multi-tool imports without
                     // errors; a single tool import finishes silently unless debug mode is on.
                     if (!internalError)
@@ -606,14 +605,12 @@ namespace WT2EC
                     }
                     oCmd = new SqlCommand(commandText, oConn);
                     oCmd.Parameters.Clear();
-                    _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_DESC", material.Description);
+                    _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_DESC", material.Description ?? string.Empty);
                     _ = oCmd.Parameters.AddWithValue("@MSTD_VALUE", material.AFNOR);
                     // The id parameter is always added; the insert text does not reference it.
                     // When inserting, the value is an empty string.
                     _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_STD_ID", materialId);
                     _ = oCmd.ExecuteNonQuery();
-                    // The description parameter has no null fallback here, so a material without a
-                    // description sends a null value on this command.
                     oCmd.Parameters.Clear();
                 }
                 if (!string.IsNullOrEmpty(material.BS))
@@ -637,7 +634,7 @@ namespace WT2EC
                     }
                     oCmd = new SqlCommand(commandText, oConn);
                     oCmd.Parameters.Clear();
-                    _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_DESC", material.Description);
+                    _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_DESC", material.Description ?? string.Empty);
                     _ = oCmd.Parameters.AddWithValue("@MSTD_VALUE", material.BS);
                     _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_STD_ID", materialId);
                     _ = oCmd.ExecuteNonQuery();
@@ -664,7 +661,7 @@ namespace WT2EC
                     }
                     oCmd = new SqlCommand(commandText, oConn);
                     oCmd.Parameters.Clear();
-                    _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_DESC", material.Description);
+                    _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_DESC", material.Description ?? string.Empty);
                     _ = oCmd.Parameters.AddWithValue("@MSTD_VALUE", material.DIN);
                     _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_STD_ID", materialId);
                     _ = oCmd.ExecuteNonQuery();
@@ -691,7 +688,7 @@ namespace WT2EC
                     }
                     oCmd = new SqlCommand(commandText, oConn);
                     oCmd.Parameters.Clear();
-                    _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_DESC", material.Description);
+                    _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_DESC", material.Description ?? string.Empty);
                     _ = oCmd.Parameters.AddWithValue("@MSTD_VALUE", material.JIS);
                     _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_STD_ID", materialId);
                     _ = oCmd.ExecuteNonQuery();
@@ -718,7 +715,7 @@ namespace WT2EC
                     }
                     oCmd = new SqlCommand(commandText, oConn);
                     oCmd.Parameters.Clear();
-                    _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_DESC", material.Description);
+                    _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_DESC", material.Description ?? string.Empty);
                     _ = oCmd.Parameters.AddWithValue("@MSTD_VALUE", material.SS);
                     _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_STD_ID", materialId);
                     _ = oCmd.ExecuteNonQuery();
@@ -745,7 +742,7 @@ namespace WT2EC
                     }
                     oCmd = new SqlCommand(commandText, oConn);
                     oCmd.Parameters.Clear();
-                    _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_DESC", material.Description);
+                    _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_DESC", material.Description ?? string.Empty);
                     _ = oCmd.Parameters.AddWithValue("@MSTD_VALUE", material.UNI);
                     _ = oCmd.Parameters.AddWithValue("@MSTD_MATERIAL_STD_ID", materialId);
                     _ = oCmd.ExecuteNonQuery();
@@ -798,14 +795,15 @@ namespace WT2EC
                 return;
             }
             SqlCommand oCmd = null;
+            SqlConnection oConn = null;
             try
             {
-                SqlConnection oConn = new SqlConnection(databaseConnectionString);
+                oConn = new SqlConnection(databaseConnectionString);
                 // Mountings are deleted before tools; changing this order may run into references
                 // between the tables.
                 oCmd = new SqlCommand("DELETE FROM TS_MOUNTING", oConn);
-                // Each statement opens and closes the shared connection itself. The connection is
-                // not disposed on either path.
+                // Each statement opens and closes the shared connection itself; the finally block
+                // disposes it on either path.
                 oCmd.Connection.Open();
                 _ = oCmd.ExecuteNonQuery();
                 oCmd.Connection.Close();
@@ -834,6 +832,10 @@ namespace WT2EC
                 AppException tmpException = new AppException(DateTime.Now, "EdgecamManager", "DeleteToolsFromDatabase", ex.Message + "<BR>" + commandText);
                 Log.LogExceptions.Add(tmpException);
                 _ = MessageBox.Show("Error deleting data. Contact the support to get help.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            }
+            finally
+            {
+                oConn?.Dispose();
             }
         }
     }

@@ -288,6 +288,7 @@ namespace WT2EC.Tools
                 sqlCommand.Parameters.AddWithValue("@TCD_SPEED", cd.Speed);
                 sqlCommand.ExecuteNonQuery();
                 sqlCommand.Parameters.Clear();
+                sqlCommand.Dispose();
                 // The new id is taken as the highest id in the table, which assumes no other
                 // writer inserts a row between these two statements.
                 sqlCommand = new SqlCommand("SELECT MAX(TCD_TOOL_CUT_DATA_ID) FROM TS_TOOL_CUT_DATA", sqlConnection);
@@ -311,6 +312,10 @@ namespace WT2EC.Tools
                 // log exception and show the dialog
                 Log.LogExceptions.Add(new AppException(DateTime.Now, "CuttingTool", "InsertCutData", ex.Message + "<BR>" + debugQuery));
                 MessageBox.Show("Error during insert operation. See the debug file.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                sqlCommand.Dispose();
             }
             return cutDataSaved;
         }
@@ -349,6 +354,10 @@ namespace WT2EC.Tools
                 Log.LogExceptions.Add(new AppException(DateTime.Now, "CuttingTool", "UpdateCutData", ex.Message + "<BR>" + debugQuery));
                 // Unlike the other dialogs, this one puts the raw query text in front of the user.
                 MessageBox.Show("Error during update operation. Check the query '" + sqlCommand.CommandText + "'", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                sqlCommand.Dispose();
             }
             return cutDataSaved;
         }

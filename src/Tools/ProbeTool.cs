@@ -74,8 +74,8 @@ namespace WT2EC.Tools
 
             // connection to dastabase
             SqlConnection sqlConnection = new SqlConnection(connectionString);
-            // The catch and finally blocks read this command, so anything that throws before it is
-            // assigned causes a second exception in those blocks.
+            // Stays null when the graphic file lookup throws; the catch and finally blocks allow for
+            // that.
             SqlCommand sqlCommand = null;
             try
             {
@@ -103,6 +103,7 @@ namespace WT2EC.Tools
                     sqlCommand.Connection.Open();
                 sqlCommand.ExecuteNonQuery();
                 sqlCommand.Parameters.Clear();
+                sqlCommand.Dispose();
 
                 // Tool mounting
                 sqlCommand = new SqlCommand(
@@ -127,9 +128,10 @@ namespace WT2EC.Tools
                 toolDataSaved = false;
 
                 // builds the query string debug
-                string debugQuery = sqlCommand.CommandText;
-                foreach (SqlParameter par in sqlCommand.Parameters)
-                    debugQuery = debugQuery.Replace(par.ParameterName, par.Value.ToString());
+                string debugQuery = sqlCommand?.CommandText;
+                if (sqlCommand != null)
+                    foreach (SqlParameter par in sqlCommand.Parameters)
+                        debugQuery = debugQuery.Replace(par.ParameterName, par.Value.ToString());
 
                 // log exception and show the dialog
                 Log.LogExceptions.Add(new AppException(DateTime.Now, "ProbeTool", "UpdateTool", ex.Message + "<BR>" + debugQuery));
@@ -137,7 +139,7 @@ namespace WT2EC.Tools
             }
             finally
             {
-                sqlCommand.Dispose();
+                sqlCommand?.Dispose();
                 if (sqlConnection.State != System.Data.ConnectionState.Closed)
                     sqlConnection.Close();
                 sqlConnection.Dispose();

@@ -53,10 +53,6 @@ namespace WT2EC.Tests
         public void Run(SelectedAction action, string toolId = "", bool debugMode = false, string release = Release, Func<string, DialogResult> answer = null) =>
             AnswerBoxes(() =>
             {
-                // A run leaves the empty macro file open until its process ends; here the
-                // finalizer closes it before the next run.
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
                 _ = new EdgecamManager(UserDir, release, action, toolId, debugMode);
                 Log.WriteHTML(UserDir);
             }, answer);

@@ -181,6 +181,10 @@ namespace WT2EC.Tools.Hole
                                 MessageBoxIcon.Error
                                 );
             }
+            finally
+            {
+                sqlCommand.Dispose();
+            }
 
             return result;
         }

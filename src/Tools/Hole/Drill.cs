@@ -172,6 +172,10 @@ namespace WT2EC.Tools.Hole
                                 MessageBoxIcon.Error
                                 );
             }
+            finally
+            {
+                sqlCommand.Dispose();
+            }
 
             return result;
         }

@@ -208,9 +208,10 @@ namespace WT2EC.Tools.Hole
             catch (Exception ex)
             {
                 result = false;
-                string query = sqlCommand.CommandText;
-                foreach (SqlParameter sqlParameter in sqlCommand.Parameters)
-                    query = query.Replace(sqlParameter.ParameterName, sqlParameter.Value.ToString());
+                string query = sqlCommand?.CommandText;
+                if (sqlCommand != null)
+                    foreach (SqlParameter sqlParameter in sqlCommand.Parameters)
+                        query = query.Replace(sqlParameter.ParameterName, sqlParameter.Value.ToString());
 
                 Log.LogExceptions.Add(new AppException(
                                                         DateTime.Now,
@@ -228,7 +229,7 @@ namespace WT2EC.Tools.Hole
             }
             finally
             {
-                sqlCommand.Dispose();
+                sqlCommand?.Dispose();
 
                 if (sqlConnection.State != System.Data.ConnectionState.Closed)
                     sqlConnection.Close();
@@ -288,6 +289,10 @@ namespace WT2EC.Tools.Hole
                                 MessageBoxButtons.OK,
                                 MessageBoxIcon.Error
                                 );
+            }
+            finally
+            {
+                sqlCommand.Dispose();
             }
 
             return result;

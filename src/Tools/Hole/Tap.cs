@@ -142,6 +142,10 @@ namespace WT2EC.Tools.Hole
                 // Show the error
                 MessageBox.Show("Error during update operation. Check the query '" + sqlCommand.CommandText + "'", System.Windows.Forms.Application.ProductName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
+            finally
+            {
+                sqlCommand.Dispose();
+            }
 
             return isValid;
         }

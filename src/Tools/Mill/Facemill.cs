@@ -22,9 +22,8 @@ namespace WT2EC.Tools.Mill
         public Facemill(string edgecamUserDir, XElement xeToolAssembly, string connectionString)
             : base(edgecamUserDir, xeToolAssembly, connectionString)
         {
-            // Stays NaN when PartNG has no DMC entry. A zero DMNose with mask 1 or 3 would then
-            // write NaN as the diameter.
-            var dmc = double.NaN;
+            // Starts at the base DMC value, which stays when PartNG has no DMC entry.
+            var dmc = _cutterDiameter;
             // Stays -1 when there is no MaskNr entry, so the DMNose fallback below is skipped.
             var mask = -1;
             foreach (var xeGeometry in (from xse in xeToolAssembly.Elements() where xse.HasAttributes select xse))

@@ -158,10 +158,13 @@ namespace WT2EC.Tools.Mill
             catch (Exception ex)
             {
                 result = false;
-                var cmdText = sqlCommand.CommandText;
-                foreach (SqlParameter sp in sqlCommand.Parameters)
+                var cmdText = sqlCommand?.CommandText;
+                if (sqlCommand != null)
                 {
-                    cmdText = cmdText.Replace(sp.ParameterName, sp.Value.ToString());
+                    foreach (SqlParameter sp in sqlCommand.Parameters)
+                    {
+                        cmdText = cmdText.Replace(sp.ParameterName, sp.Value.ToString());
+                    }
                 }
                 Log.LogExceptions.Add(new AppException(DateTime.Now, "MillTool", "UpdateTool", ex.Message + "<BR>" + cmdText));
                 MessageBox.Show("Error during update operation. See the debug file.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -219,6 +222,10 @@ namespace WT2EC.Tools.Mill
                 }
                 Log.LogExceptions.Add(new AppException(DateTime.Now, "MillTool", "UpdateCutData", ex.Message + "<BR>" + cmdText));
                 MessageBox.Show("Error during update operation. Check the query '" + sqlCommand.CommandText + "'", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                sqlCommand.Dispose();
             }
             return result;
         }

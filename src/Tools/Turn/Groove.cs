@@ -155,6 +155,10 @@ namespace WT2EC.Tools.Turn
                 Log.LogExceptions.Add(new AppException(DateTime.Now, "Groove", "UpdateCutData", $"{ex.Message}<BR>{sqlQueryText}"));
                 MessageBox.Show($"Error during update operation. Check the query '{command.CommandText}'", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
+            finally
+            {
+                command.Dispose();
+            }
             return succeeded;
         }
     }

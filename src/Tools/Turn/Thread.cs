@@ -165,6 +165,10 @@ namespace WT2EC.Tools.Turn
                 Log.LogExceptions.Add(new AppException(DateTime.Now, "Turn", "UpdateCutData", ex.Message + "<BR>" + debugQuery));
                 MessageBox.Show("Error during update operation. Check the query '" + sqlCommand.CommandText + "'", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
+            finally
+            {
+                sqlCommand.Dispose();
+            }
             return cutDataSaved;
         }
     }

@@ -265,24 +265,23 @@ namespace WT2EC.Tools.Turn
             {
                 result = false;
 
-                // Rebuilds the SQL text with values inlined for the log. If the failure happens
-                // before sqlCommand is created, sqlCommand is null and this throws out of the
-                // catch.
-                string query_parametrized = sqlCommand.CommandText;
-                foreach (SqlParameter param in sqlCommand.Parameters)
-                {
-                    // A null parameter value would throw here. Plain string replacement also hits
-                    // names that are prefixes of others.
-                    query_parametrized = query_parametrized.Replace(param.ParameterName, param.Value.ToString());
-                }
+                // Rebuilds the SQL text with values inlined for the log; it stays empty when the
+                // failure happens before sqlCommand is created.
+                string query_parametrized = sqlCommand?.CommandText;
+                if (sqlCommand != null)
+                    foreach (SqlParameter param in sqlCommand.Parameters)
+                    {
+                        // A null parameter value would throw here. Plain string replacement also hits
+                        // names that are prefixes of others.
+                        query_parametrized = query_parametrized.Replace(param.ParameterName, param.Value.ToString());
+                    }
 
                 Log.LogExceptions.Add(new AppException(DateTime.Now, "TurnTool", "UpdateTool", ex.Message + "<BR>" + query_parametrized));
                 MessageBox.Show("Error during update operation. See the debug file.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally
             {
-                // Throws if sqlCommand was never created; the connection then stays open.
-                sqlCommand.Dispose();
+                sqlCommand?.Dispose();
 
                 if (sqlConnection.State != ConnectionState.Closed) sqlConnection.Close();
                 sqlConnection.Dispose();
@@ -326,6 +325,10 @@ namespace WT2EC.Tools.Turn
                 // tool update errors in the log.
                 Log.LogExceptions.Add(new AppException(DateTime.Now, "TurnTool", "UpdateTool", ex.Message + "<BR>" + query_parametrized));
                 MessageBox.Show("Error during update operation. Check the query '"+ sqlCommand.CommandText+"'", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                sqlCommand.Dispose();
             }
 
             return result;
