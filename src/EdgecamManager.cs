@@ -34,14 +34,12 @@ namespace WT2EC
             // stops here before any registry or database access.
             if (string.IsNullOrEmpty(edgecamVersion))
             {
-                AppEvent tmpEvent = new AppEvent(DateTime.Now, "Invalid /REL parameter detected");
-                Log.LogEvents.Add(tmpEvent);
+                Log.LogEvents.Add(new AppEvent(DateTime.Now, "Invalid /REL parameter detected"));
                 _ = MessageBox.Show("Invalid release parameter. Contact the support to get help.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
             EdgecamVersion = edgecamVersion;
-            AppEvent tmpEvent2 = new AppEvent(DateTime.Now, "Selected action: " + action.ToString());
-            Log.LogEvents.Add(tmpEvent2);
+            Log.LogEvents.Add(new AppEvent(DateTime.Now, "Selected action: " + action.ToString()));
             // Any action value outside the three handled cases only shows an error box; nothing is
             // written to the log for it.
             switch (action)
@@ -52,8 +50,7 @@ namespace WT2EC
                     DeleteToolsFromDatabase(BuildConnectionStringFromRegistry(edgecamVersion));
                     break;
                 case SelectedAction.DisableDeleteDatabase:
-                    AppEvent tmpEvent3 = new AppEvent(DateTime.Now, "Delete function disabled. To enable it modify the TOOL_DELETE pci file");
-                    Log.LogEvents.Add(tmpEvent3);
+                    Log.LogEvents.Add(new AppEvent(DateTime.Now, "Delete function disabled. To enable it modify the TOOL_DELETE pci file"));
                     _ = MessageBox.Show("Function CLEAR disabled. To enable it modify TOOL_DELETE pci file.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     break;
                 case SelectedAction.ImportTool:
@@ -80,8 +77,7 @@ namespace WT2EC
             // name.
             if (Microsoft.Win32.Registry.GetValue(string.Format(Properties.Settings.Default.WtInterfaceRegPath, Properties.Settings.Default.WtInterfaceAppName), Properties.Settings.Default.WtInterfaceRegKey, null) == null)
             {
-                AppEvent tmpEvent = new AppEvent(DateTime.Now, "EdgecamManager.GenerateAndReadWinToolXmlFile - Error reading WT-Edgecam-Interface path from registry: " + string.Format(Properties.Settings.Default.WtInterfaceRegPath, Properties.Settings.Default.WtInterfaceAppName) + " " + Properties.Settings.Default.WtInterfaceRegKey);
-                Log.LogEvents.Add(tmpEvent);
+                Log.LogEvents.Add(new AppEvent(DateTime.Now, "EdgecamManager.GenerateAndReadWinToolXmlFile - Error reading WT-Edgecam-Interface path from registry: " + string.Format(Properties.Settings.Default.WtInterfaceRegPath, Properties.Settings.Default.WtInterfaceAppName) + " " + Properties.Settings.Default.WtInterfaceRegKey));
                 _ = MessageBox.Show("Invalid registry key " + string.Format(Properties.Settings.Default.WtInterfaceRegPath, Properties.Settings.Default.WtInterfaceAppName) + ", value " + Properties.Settings.Default.WtInterfaceRegKey + ". Launch the " + Properties.Settings.Default.WtExportApp + " application to create the key.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
@@ -91,8 +87,7 @@ namespace WT2EC
             // other branch and is sent as "/T:" followed by nothing.
             if (toolId == string.Empty)
             {
-                AppEvent tmpEvent2 = new AppEvent(DateTime.Now, "Starting " + Properties.Settings.Default.WtExportApp + " application");
-                Log.LogEvents.Add(tmpEvent2);
+                Log.LogEvents.Add(new AppEvent(DateTime.Now, "Starting " + Properties.Settings.Default.WtExportApp + " application"));
                 // The path is wrapped in quotes so that install folders with spaces still start
                 // the process. This branch passes no working directory, unlike the single-tool
                 // branch below.
@@ -100,8 +95,7 @@ namespace WT2EC
             }
             else
             {
-                AppEvent tmpEvent3 = new AppEvent(DateTime.Now, "Starting " + Properties.Settings.Default.WtInterfaceAppName + " application, passing parameter /T:" + toolId);
-                Log.LogEvents.Add(tmpEvent3);
+                Log.LogEvents.Add(new AppEvent(DateTime.Now, "Starting " + Properties.Settings.Default.WtInterfaceAppName + " application, passing parameter /T:" + toolId));
                 returnValue = Program.RunApplication("\"" + Path.Combine(wtModuleDir, Properties.Settings.Default.WtInterfaceAppName) + ".exe\"", "/T:" + toolId, ProcessWindowStyle.Normal, wtModuleDir);
             }
             // Any nonzero exit code stops the import before the exchange file is read, so a stale
@@ -112,13 +106,11 @@ namespace WT2EC
                 // Every other nonzero code is treated as a conversion error.
                 if (returnValue == 1)
                 {
-                    AppEvent tmpEvent4 = new AppEvent(DateTime.Now, "Operation aborted by the user");
-                    Log.LogEvents.Add(tmpEvent4);
+                    Log.LogEvents.Add(new AppEvent(DateTime.Now, "Operation aborted by the user"));
                 }
                 else
                 {
-                    AppEvent tmpEvent5 = new AppEvent(DateTime.Now, string.Format("Error in WinTool interface software. Return code: {0}", returnValue));
-                    Log.LogEvents.Add(tmpEvent5);
+                    Log.LogEvents.Add(new AppEvent(DateTime.Now, string.Format("Error in WinTool interface software. Return code: {0}", returnValue)));
                     _ = MessageBox.Show("Conversion error. Return Code = " + returnValue + " Contact the support to get help.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
                 // The old macro file is removed first so the type 0 file written next replaces it
@@ -132,12 +124,10 @@ namespace WT2EC
                 _ = Program.CreateToolPCI(edgecamMacroAppFilePath, 0, string.Empty);
                 return;
             }
-            AppEvent tmpEvent6 = new AppEvent(DateTime.Now, string.Format("{0} execution completed. Return code: {1}", Properties.Settings.Default.WtInterfaceAppName, returnValue));
-            Log.LogEvents.Add(tmpEvent6);
+            Log.LogEvents.Add(new AppEvent(DateTime.Now, string.Format("{0} execution completed. Return code: {1}", Properties.Settings.Default.WtInterfaceAppName, returnValue)));
             if (Microsoft.Win32.Registry.GetValue(string.Format(Properties.Settings.Default.WtExchangeRegPath, Properties.Settings.Default.WtInterfaceAppName), Properties.Settings.Default.WtXmlRegKey, null) == null)
             {
-                AppEvent tmpEvent7 = new AppEvent(DateTime.Now, "EdgecamManager.GenerateAndReadWinToolXmlFile - Error reading xml file path from registry: " + string.Format(Properties.Settings.Default.WtExchangeRegPath, Properties.Settings.Default.WtInterfaceAppName) + " " + Properties.Settings.Default.WtXmlRegKey);
-                Log.LogEvents.Add(tmpEvent7);
+                Log.LogEvents.Add(new AppEvent(DateTime.Now, "EdgecamManager.GenerateAndReadWinToolXmlFile - Error reading xml file path from registry: " + string.Format(Properties.Settings.Default.WtExchangeRegPath, Properties.Settings.Default.WtInterfaceAppName) + " " + Properties.Settings.Default.WtXmlRegKey));
                 _ = MessageBox.Show("Invalid registry key " + string.Format(Properties.Settings.Default.WtExchangeRegPath, Properties.Settings.Default.WtInterfaceAppName) + ", value " + Properties.Settings.Default.WtXmlRegKey + ". Launch the " + Properties.Settings.Default.WtExportApp + " to create the key.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
@@ -153,8 +143,7 @@ namespace WT2EC
             }
             if (!File.Exists(wtModuleExchangeFilePath))
             {
-                AppEvent tmpEvent8 = new AppEvent(DateTime.Now, wtModuleExchangeFilePath + " not found");
-                Log.LogEvents.Add(tmpEvent8);
+                Log.LogEvents.Add(new AppEvent(DateTime.Now, wtModuleExchangeFilePath + " not found"));
                 _ = MessageBox.Show(Properties.Settings.Default.WtInterfaceAppName + ".xml not found. Contact the support to get help", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
@@ -173,8 +162,7 @@ namespace WT2EC
                 // string is built, so materials in the same file are not imported either.
                 if (doc.Root.Element("ToolAssemblies") == null || !doc.Root.Element("ToolAssemblies").HasElements)
                 {
-                    AppEvent tmpEvent9 = new AppEvent(DateTime.Now, "ToolAssemblies node not found in " + wtModuleExchangeFilePath);
-                    Log.LogEvents.Add(tmpEvent9);
+                    Log.LogEvents.Add(new AppEvent(DateTime.Now, "ToolAssemblies node not found in " + wtModuleExchangeFilePath));
                     _ = MessageBox.Show("Unable to import unknown tool types. Set a valid one.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     return;
                 }
@@ -186,16 +174,16 @@ namespace WT2EC
                     // When several children carry name="Nr", the last one wins. A child that has
                     // attributes but no "name" attribute throws here, and that exception goes to
                     // the outer catch, ending the whole import.
-                    foreach (XElement userFields in element.Elements().Where(xse => xse.HasAttributes && xse.Attribute("name").Value == "Nr"))
+                    foreach (XElement nrField in element.Elements().Where(xse => xse.HasAttributes && xse.Attribute("name").Value == "Nr"))
                     {
-                        toolNr = userFields.Attribute("value").Value;
+                        toolNr = nrField.Attribute("value").Value;
                     }
                     // A ToolTypeID that is not an integer throws from Convert.ToInt32 outside the
                     // per-tool try block, so it ends the whole import instead of being logged as a
                     // single tool error.
-                    foreach (XElement element2 in element.Elements().Where(xse => xse.HasAttributes && xse.Attribute("name").Value == "ToolTypeID"))
+                    foreach (XElement typeField in element.Elements().Where(xse => xse.HasAttributes && xse.Attribute("name").Value == "ToolTypeID"))
                     {
-                        toolTypeId = Convert.ToInt32(element2.Attribute("value").Value);
+                        toolTypeId = Convert.ToInt32(typeField.Attribute("value").Value);
                     }
                     try
                     {
@@ -293,8 +281,7 @@ namespace WT2EC
                                 break;
                             default:
                                 {
-                                    AppEvent tmpEvent10 = new AppEvent(DateTime.Now, string.Format("Invalid tool code: {0}", toolTypeId));
-                                    Log.LogEvents.Add(tmpEvent10);
+                                    Log.LogEvents.Add(new AppEvent(DateTime.Now, string.Format("Invalid tool code: {0}", toolTypeId)));
                                     _ = MessageBox.Show(string.Format("Invalid tool type code {0}. Make sure it exists in WT-Edgecam-Interface-ToolTypes xml file.", toolTypeId), Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                                     return;
                                 }
@@ -307,8 +294,7 @@ namespace WT2EC
                     catch (Exception ex)
                     {
                         internalError = true;
-                        AppException tmpException = new AppException(DateTime.Now, "EdgecamManager", "GenerateAndReadWinToolXmlFile", "Error importing tool.\n" + ex.Message);
-                        Log.LogExceptions.Add(tmpException);
+                        Log.LogExceptions.Add(new AppException(DateTime.Now, "EdgecamManager", "GenerateAndReadWinToolXmlFile", "Error importing tool.\n" + ex.Message));
                     }
                 }
                 // Materials are written after all tools, and even when some tools failed.
@@ -316,63 +302,61 @@ namespace WT2EC
                 {
                     // Only material entries that have at least one child with attributes are read;
                     // empty entries are skipped.
-                    foreach (XElement materials in doc.Root.Element("Materials").Elements().Where(xse => xse.Elements().Attributes().Count() > 0))
+                    foreach (XElement materialElement in doc.Root.Element("Materials").Elements().Where(xse => xse.Elements().Attributes().Count() > 0))
                     {
                         // default leaves every code field null. Fields whose name does not appear
                         // stay null, and the writer below skips null codes.
-                        Material material3;
-                        material3 = default;
-                        foreach (XElement materials2 in materials.Elements())
+                        Material material = default;
+                        foreach (XElement materialField in materialElement.Elements())
                         {
                             // A child with no "name" attribute throws, and the outer catch ends
                             // the import. Names outside the seven listed are ignored.
-                            switch (materials2.Attribute("name").Value)
+                            switch (materialField.Attribute("name").Value)
                             {
                                 case "AFNOR":
                                     // Square brackets are removed from each value. For example
                                     // "[X5CrNi18-10]" is stored as "X5CrNi18-10".
-                                    material3.AFNOR = materials2.Attribute("value").Value;
-                                    material3.AFNOR = material3.AFNOR.Replace("[", "");
-                                    material3.AFNOR = material3.AFNOR.Replace("]", "");
+                                    material.AFNOR = materialField.Attribute("value").Value;
+                                    material.AFNOR = material.AFNOR.Replace("[", "");
+                                    material.AFNOR = material.AFNOR.Replace("]", "");
                                     break;
                                 case "BS":
-                                    material3.BS = materials2.Attribute("value").Value;
-                                    material3.BS = material3.BS.Replace("[", "");
-                                    material3.BS = material3.BS.Replace("]", "");
+                                    material.BS = materialField.Attribute("value").Value;
+                                    material.BS = material.BS.Replace("[", "");
+                                    material.BS = material.BS.Replace("]", "");
                                     break;
                                 case "Description":
-                                    material3.Description = materials2.Attribute("value").Value;
-                                    material3.Description = material3.Description.Replace("[", "");
-                                    material3.Description = material3.Description.Replace("]", "");
+                                    material.Description = materialField.Attribute("value").Value;
+                                    material.Description = material.Description.Replace("[", "");
+                                    material.Description = material.Description.Replace("]", "");
                                     break;
                                 case "DIN":
-                                    material3.DIN = materials2.Attribute("value").Value;
-                                    material3.DIN = material3.DIN.Replace("[", "");
-                                    material3.DIN = material3.DIN.Replace("]", "");
+                                    material.DIN = materialField.Attribute("value").Value;
+                                    material.DIN = material.DIN.Replace("[", "");
+                                    material.DIN = material.DIN.Replace("]", "");
                                     break;
                                 case "JIS":
-                                    material3.JIS = materials2.Attribute("value").Value;
-                                    material3.JIS = material3.JIS.Replace("[", "");
-                                    material3.JIS = material3.JIS.Replace("]", "");
+                                    material.JIS = materialField.Attribute("value").Value;
+                                    material.JIS = material.JIS.Replace("[", "");
+                                    material.JIS = material.JIS.Replace("]", "");
                                     break;
                                 case "SS":
-                                    material3.SS = materials2.Attribute("value").Value;
-                                    material3.SS = material3.SS.Replace("[", "");
-                                    material3.SS = material3.SS.Replace("]", "");
+                                    material.SS = materialField.Attribute("value").Value;
+                                    material.SS = material.SS.Replace("[", "");
+                                    material.SS = material.SS.Replace("]", "");
                                     break;
                                 case "UNI":
-                                    material3.UNI = materials2.Attribute("value").Value;
-                                    material3.UNI = material3.UNI.Replace("[", "");
-                                    material3.UNI = material3.UNI.Replace("]", "");
+                                    material.UNI = materialField.Attribute("value").Value;
+                                    material.UNI = material.UNI.Replace("[", "");
+                                    material.UNI = material.UNI.Replace("]", "");
                                     break;
                             }
                         }
                         // A false result is already reported by the writer, so the loop just goes
                         // on with the next material and nothing more is logged here.
-                        if (WriteMaterialOnDatabase(material3, databaseConnectionString))
+                        if (WriteMaterialOnDatabase(material, databaseConnectionString))
                         {
-                            AppEvent tmpEvent11 = new AppEvent(DateTime.Now, "Material \"" + material3.Description + "\" inserted in the database");
-                            Log.LogEvents.Add(tmpEvent11);
+                            Log.LogEvents.Add(new AppEvent(DateTime.Now, "Material \"" + material.Description + "\" inserted in the database"));
                         }
                     }
                 }
@@ -399,12 +383,11 @@ namespace WT2EC
                     _ = MessageBox.Show("Operation completed", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.None);
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 // Catches load failures, a missing name or value attribute, a bad type ID and
                 // macro file I/O errors. Work already committed to the database stays.
-                AppException tmpException2 = new AppException(DateTime.Now, "EdgecamManager", "GenerateAndReadWinToolXmlFile", ex2.Message);
-                Log.LogExceptions.Add(tmpException2);
+                Log.LogExceptions.Add(new AppException(DateTime.Now, "EdgecamManager", "GenerateAndReadWinToolXmlFile", ex.Message));
                 _ = MessageBox.Show("Error reading file " + wtModuleExchangeFilePath + ". See the debug file.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
         }
@@ -480,8 +463,7 @@ namespace WT2EC
             string connectionString = string.Empty;
             if (Microsoft.Win32.Registry.GetValue(string.Format(Properties.Settings.Default.EdgeDbRegPath, Properties.Settings.Default.EdgeDistributor, edgecamVersion), Properties.Settings.Default.EdgeDbRegKey, null) == null)
             {
-                AppEvent tmpEvent = new AppEvent(DateTime.Now, "EdgecamManager.BuildConnectionStringFromRegistry - Error reading connection string from registry: " + string.Format(Properties.Settings.Default.EdgeDbRegPath, Properties.Settings.Default.EdgeDistributor, edgecamVersion) + " " + Properties.Settings.Default.EdgeDbRegKey);
-                Log.LogEvents.Add(tmpEvent);
+                Log.LogEvents.Add(new AppEvent(DateTime.Now, "EdgecamManager.BuildConnectionStringFromRegistry - Error reading connection string from registry: " + string.Format(Properties.Settings.Default.EdgeDbRegPath, Properties.Settings.Default.EdgeDistributor, edgecamVersion) + " " + Properties.Settings.Default.EdgeDbRegKey));
                 _ = MessageBox.Show("Invalid registry key " + string.Format(Properties.Settings.Default.EdgeDbRegPath, Properties.Settings.Default.EdgeDistributor, edgecamVersion) + ", value " + Properties.Settings.Default.EdgeDbRegKey + ". Contact the support to get help.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
             else
@@ -489,8 +471,7 @@ namespace WT2EC
                 // Example: "Server=S1;Database=D1;Foo=1;User Id=u;Password=p" gives
                 // "Server=S1;Database=D1;User Id=u;Password=p;". Tokens are kept in their original
                 // order and text, each followed by ';'.
-                string[] array = Microsoft.Win32.Registry.GetValue(string.Format(Properties.Settings.Default.EdgeDbRegPath, Properties.Settings.Default.EdgeDistributor, edgecamVersion), Properties.Settings.Default.EdgeDbRegKey, string.Empty).ToString().Split(';');
-                foreach (string token in array)
+                foreach (string token in Microsoft.Win32.Registry.GetValue(string.Format(Properties.Settings.Default.EdgeDbRegPath, Properties.Settings.Default.EdgeDistributor, edgecamVersion), Properties.Settings.Default.EdgeDbRegKey, string.Empty).ToString().Split(';'))
                 {
                     // Matching is by prefix and ignores case, so "Database=..." and "DATABASE=..."
                     // both match. Only the text between the first and second '=' is copied into
@@ -763,8 +744,7 @@ namespace WT2EC
                         commandText = commandText.Replace(sqlParam.ParameterName, sqlParam.Value.ToString());
                     }
                 }
-                AppException tmpException = new AppException(DateTime.Now, "EdgecamManager", "WriteMaterialOnDatabase", ex.Message + "<BR>" + commandText);
-                Log.LogExceptions.Add(tmpException);
+                Log.LogExceptions.Add(new AppException(DateTime.Now, "EdgecamManager", "WriteMaterialOnDatabase", ex.Message + "<BR>" + commandText));
                 _ = MessageBox.Show("Error during database operation. See the debug file.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
             finally
@@ -815,8 +795,7 @@ namespace WT2EC
                 oCmd.Connection.Open();
                 _ = oCmd.ExecuteNonQuery();
                 oCmd.Connection.Close();
-                AppEvent tmpEvent = new AppEvent(DateTime.Now, "Delete tools operation completed");
-                Log.LogEvents.Add(tmpEvent);
+                Log.LogEvents.Add(new AppEvent(DateTime.Now, "Delete tools operation completed"));
                 _ = MessageBox.Show("Operation completed", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.None);
             }
             catch (Exception ex)
@@ -829,8 +808,7 @@ namespace WT2EC
                 {
                     commandText = commandText.Replace(sqlParam.ParameterName, sqlParam.Value.ToString());
                 }
-                AppException tmpException = new AppException(DateTime.Now, "EdgecamManager", "DeleteToolsFromDatabase", ex.Message + "<BR>" + commandText);
-                Log.LogExceptions.Add(tmpException);
+                Log.LogExceptions.Add(new AppException(DateTime.Now, "EdgecamManager", "DeleteToolsFromDatabase", ex.Message + "<BR>" + commandText));
                 _ = MessageBox.Show("Error deleting data. Contact the support to get help.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
             finally
