@@ -40,7 +40,7 @@ namespace WT2EC.Tools.Hole
             try
             {
                 sqlCommand = new SqlCommand("UPDATE TS_TOOL SET TL_TOOL_TYPE_HOLE_ID=@TL_TOOL_TYPE_HOLE_ID, TL_DIAMETER=@TL_DIAMETER, TL_FLUTE_LENGTH=@TL_FLUTE_LENGTH, TL_TIP_ANGLE=@TL_TIP_ANGLE WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", sqlConnection);
-                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_HOLE_ID", 5);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_HOLE_ID", (int)HoleToolType.CentreDrill);
                 sqlCommand.Parameters.AddWithValue("@TL_DIAMETER", _cutterDiameter);
                 sqlCommand.Parameters.AddWithValue("@TL_FLUTE_LENGTH", _cutterLength);
                 sqlCommand.Parameters.AddWithValue("@TL_TIP_ANGLE", _tipAngle);

@@ -62,7 +62,7 @@ namespace WT2EC.Tools.Hole
             {
                 sqlCommand = new SqlCommand("UPDATE TS_TOOL SET TL_TOOL_TYPE_HOLE_ID=@TL_TOOL_TYPE_HOLE_ID, TL_DIAMETER=@TL_DIAMETER, TL_SMALL_DIAMETER=@TL_SMALL_DIAMETER WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", sqlConnection);
                 // 1 is the hole-tool type id written for this class.
-                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_HOLE_ID", 1);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_HOLE_ID", (int)HoleToolType.Ream);
                 sqlCommand.Parameters.AddWithValue("@TL_DIAMETER", _cutterDiameter);
                 sqlCommand.Parameters.AddWithValue("@TL_SMALL_DIAMETER", _cutterSmallDiameter);
                 sqlCommand.Parameters.AddWithValue("@TL_TOOL_DESCRIPTION", ToolDescription);

@@ -58,7 +58,7 @@ namespace WT2EC.Tools.Hole
             try
             {
                 sqlCommand = new SqlCommand("UPDATE TS_TOOL SET TL_TOOL_TYPE_HOLE_ID=@TL_TOOL_TYPE_HOLE_ID, TL_DIAMETER=@TL_DIAMETER, TL_THREAD=@TL_THREAD, TL_TIP_ANGLE=@TL_TIP_ANGLE, TL_THREAD_STORED_ID=1 WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", sqlConnection);
-                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_HOLE_ID", 2);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_HOLE_ID", (int)HoleToolType.Tap);
                 sqlCommand.Parameters.AddWithValue("@TL_DIAMETER", _cutterDiameter);
                 sqlCommand.Parameters.AddWithValue("@TL_THREAD", _threadPitch);
                 sqlCommand.Parameters.AddWithValue("@TL_TIP_ANGLE", _tipAngle);

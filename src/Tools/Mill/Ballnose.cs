@@ -30,7 +30,7 @@ namespace WT2EC.Tools.Mill
                 cmd = new SqlCommand("UPDATE TS_TOOL SET TL_TOOL_TYPE_MILL_ID=@TL_TOOL_TYPE_MILL_ID, TL_DIAMETER=@TL_DIAMETER, " +
                     "TL_FLUTE_LENGTH=@TL_FLUTE_LENGTH, TL_CENTRE_CUTTING=@TL_CENTRE_CUTTING " +
                     "WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", SQL);
-                cmd.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", 2);
+                cmd.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)MillToolType.Ballnose);
                 cmd.Parameters.AddWithValue("@TL_DIAMETER", _cutterDiameter);
                 cmd.Parameters.AddWithValue("@TL_FLUTE_LENGTH", _cutterLength);
                 cmd.Parameters.AddWithValue("@TL_CENTRE_CUTTING", _centreCuttingEnabled);

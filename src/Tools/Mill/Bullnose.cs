@@ -41,7 +41,7 @@ namespace WT2EC.Tools.Mill
                 cmd = new SqlCommand("UPDATE TS_TOOL SET TL_TOOL_TYPE_MILL_ID=@TL_TOOL_TYPE_MILL_ID, TL_DIAMETER=@TL_DIAMETER, " +
                     "TL_CORNER_RADIUS=@TL_CORNER_RADIUS, TL_FLUTE_LENGTH=@TL_FLUTE_LENGTH, TL_CENTRE_CUTTING=@TL_CENTRE_CUTTING " +
                     "WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", SQL);
-                cmd.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", 1);
+                cmd.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)MillToolType.Bullnose);
                 cmd.Parameters.AddWithValue("@TL_DIAMETER", _cutterDiameter);
                 cmd.Parameters.AddWithValue("@TL_CORNER_RADIUS", _cutterRadius);
                 cmd.Parameters.AddWithValue("@TL_FLUTE_LENGTH", _cutterLength);

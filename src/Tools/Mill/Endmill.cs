@@ -38,7 +38,7 @@ namespace WT2EC.Tools.Mill
                         sqlConnection);
 
                 // 0 is the end mill type id. The other tool classes use 3, 4 and 5.
-                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", 0);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)MillToolType.Endmill);
                 sqlCommand.Parameters.AddWithValue("@TL_DIAMETER", _cutterDiameter);
                 sqlCommand.Parameters.AddWithValue("@TL_FLUTE_LENGTH", _cutterLength);
                 sqlCommand.Parameters.AddWithValue("@TL_CENTRE_CUTTING", _centreCuttingEnabled);

@@ -101,7 +101,7 @@ namespace WT2EC.Tools.Mill
                         "UPDATE TS_TOOL SET TL_TOOL_TYPE_MILL_ID=@TL_TOOL_TYPE_MILL_ID, TL_DIAMETER=@TL_DIAMETER, TL_FLUTE_LENGTH=@TL_FLUTE_LENGTH, TL_SMALL_DIAMETER=@TL_SMALL_DIAMETER, TL_CORNER_RADIUS=@TL_CORNER_RADIUS, TL_CENTRE_CUTTING=@TL_CENTRE_CUTTING ,TL_TAPER_PARAM_DERIVED_ID=3 WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION",
                         sqlConnection);
 
-                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", 5);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)MillToolType.Facemill);
                 sqlCommand.Parameters.AddWithValue("@TL_DIAMETER", _cutterDiameter);
                 sqlCommand.Parameters.AddWithValue("@TL_FLUTE_LENGTH", _cutterLength);
                 sqlCommand.Parameters.AddWithValue("@TL_SMALL_DIAMETER", _cutterSmallDiameter);

@@ -56,7 +56,7 @@ namespace WT2EC.Tools.Mill
                     "TL_CORNER_RADIUS=@TL_CORNER_RADIUS, TL_FLUTE_LENGTH=@TL_FLUTE_LENGTH, TL_CENTRE_CUTTING=@TL_CENTRE_CUTTING " +
                     $"{((_shankDiameter > 0) ? ", TL_SHANK_WIDTH=@TL_SHANK_WIDTH " : string.Empty)}" +
                     "WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", SQL);
-                cmd.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", 9);
+                cmd.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)MillToolType.Form);
                 cmd.Parameters.AddWithValue("@TL_DIAMETER", _cutterDiameter);
                 cmd.Parameters.AddWithValue("@TL_CORNER_RADIUS", _cutterRadius);
                 cmd.Parameters.AddWithValue("@TL_FLUTE_LENGTH", _cutterLength);

@@ -37,7 +37,7 @@ namespace WT2EC.Tools.Mill
                         sqlConnection);
 
                 // 3 is the mill type id for slot drills, as used across these classes.
-                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", 3);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)MillToolType.SlotDrill);
                 sqlCommand.Parameters.AddWithValue("@TL_DIAMETER", _cutterDiameter);
                 sqlCommand.Parameters.AddWithValue("@TL_FLUTE_LENGTH", _cutterLength);
                 sqlCommand.Parameters.AddWithValue("@TL_CENTRE_CUTTING", _centreCuttingEnabled);

@@ -69,7 +69,7 @@ namespace WT2EC.Tools.Mill
 
                 sqlCommand = new SqlCommand(cmdtext, sqlConnection);
 
-                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", 4);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)MillToolType.Taper);
                 sqlCommand.Parameters.AddWithValue("@TL_DIAMETER", _cutterDiameter);
                 sqlCommand.Parameters.AddWithValue("@TL_FLUTE_LENGTH", _cutterLength);
                 sqlCommand.Parameters.AddWithValue("@TL_SMALL_DIAMETER", _cutterSmallDiameter);

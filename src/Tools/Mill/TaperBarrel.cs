@@ -67,7 +67,7 @@ namespace WT2EC.Tools.Mill
                     "TL_SMALL_DIAMETER=@TL_SMALL_DIAMETER, TL_CORNER_RADIUS=@TL_CORNER_RADIUS, TL_FLUTE_LENGTH=@TL_FLUTE_LENGTH, " +
                     "TL_PROFILE_RADIUS=@TL_PROFILE_RADIUS, TL_TAPER_ANGLE=@TL_TAPER_ANGLE, TL_RUN_OUT_RADIUS=@TL_RUN_OUT_RADIUS " +
                     "WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", SQL);
-                cmd.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", 14);
+                cmd.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)MillToolType.TaperBarrel);
                 // TL_DIAMETER is explicitly set to NULL for this type. The cutter diameter goes
                 // into TL_SMALL_DIAMETER instead.
                 cmd.Parameters.AddWithValue("@TL_DIAMETER", DBNull.Value);

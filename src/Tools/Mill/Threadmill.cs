@@ -69,7 +69,7 @@ namespace WT2EC.Tools.Mill
                     "TL_INCLUDED_ANGLE=@TL_INCLUDED_ANGLE, TL_THREAD=@TL_THREAD, TL_DEPTH_OF_THREAD=@TL_DEPTH_OF_THREAD, " +
                     "TL_NUMBER_OF_THREAD_TEETH=@TL_NUMBER_OF_THREAD_TEETH, TL_THREAD_STORED_ID=1 " +
                     "WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", SQL);
-                cmd.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", 8);
+                cmd.Parameters.AddWithValue("@TL_TOOL_TYPE_MILL_ID", (int)MillToolType.Threadmill);
                 cmd.Parameters.AddWithValue("@TL_DIAMETER", _cutterDiameter);
                 cmd.Parameters.AddWithValue("@TL_INCLUDED_ANGLE", _taperAngle);
                 cmd.Parameters.AddWithValue("@TL_THREAD", _threadPitch);

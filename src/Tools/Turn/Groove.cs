@@ -42,7 +42,7 @@ namespace WT2EC.Tools.Turn
             {
                 // Style 0 uses half the cutter length and any other style uses half the width. For
                 // example, style 0 with length 4 adds 2 to _zOffset.
-                _zOffset += (int)_cutterSide == 0 ? _cutterLength / 2 : _cutterWidth / 2;
+                _zOffset += _cutterSide == ToolSide.End ? _cutterLength / 2 : _cutterWidth / 2;
             }
 
             if (UpdateTool(connectionString, edgecamUserDirectory))
@@ -64,7 +64,7 @@ namespace WT2EC.Tools.Turn
                 // is updated. If none match, nothing changes and no error is raised.
                 command = new SqlCommand("UPDATE TS_TOOL SET TL_TOOL_TYPE_TURN_ID=@TL_TOOL_TYPE_TURN_ID, TL_REACH=@TL_REACH, TL_WIDTH=@TL_WIDTH, TL_STYLE_ID=@TL_STYLE_ID WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", sqlConnection);
                 // Turn tool type 3 is used for grooving tools. Bore writes 1 and Turn writes 0.
-                command.Parameters.AddWithValue("@TL_TOOL_TYPE_TURN_ID", 3);
+                command.Parameters.AddWithValue("@TL_TOOL_TYPE_TURN_ID", (int)TurnToolType.ExternalGroove);
                 command.Parameters.AddWithValue("@TL_REACH", _cutterLength);
                 command.Parameters.AddWithValue("@TL_WIDTH", _cutterWidth);
                 command.Parameters.AddWithValue("@TL_STYLE_ID", (int)_cutterSide);

@@ -52,7 +52,7 @@ namespace WT2EC.Tools.Turn
                 sqlCommand = new SqlCommand("UPDATE TS_TOOL SET TL_TOOL_TYPE_TURN_ID=@TL_TOOL_TYPE_TURN_ID, TL_REACH=@TL_REACH, TL_WIDTH=@TL_WIDTH, TL_STYLE_ID=@TL_STYLE_ID" +
                     " WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", sqlConnection);
                 // Turn tool type id 5 is written for parting tools; thread tools use 7.
-                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_TURN_ID", 5);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_TURN_ID", (int)TurnToolType.ExternalParting);
                 sqlCommand.Parameters.AddWithValue("@TL_REACH", _cutterLength);
                 sqlCommand.Parameters.AddWithValue("@TL_WIDTH", _cutterWidth);
                 sqlCommand.Parameters.AddWithValue("@TL_STYLE_ID", (int)_cutterSide);

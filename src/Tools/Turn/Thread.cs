@@ -82,7 +82,7 @@ namespace WT2EC.Tools.Turn
                     ", TL_INSERT_SIZE_STORED_ID=1, TL_INSERT_SIZE=@TL_INSERT_SIZE, TL_STYLE_ID=@TL_STYLE_ID, TL_THREAD_STORED_ID=1 " +
                     "WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", sqlConnection);
                 // Turn tool type id 7 is written for thread tools and 5 for parting tools.
-                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_TURN_ID", 7);
+                sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_TURN_ID", (int)TurnToolType.ExternalThread);
                 sqlCommand.Parameters.AddWithValue("@TL_REACH", _cutterLength);
                 sqlCommand.Parameters.AddWithValue("@TL_THREAD", _threadPerInch);
                 sqlCommand.Parameters.AddWithValue("@TL_ANGLE", _cutterSideAngle);

@@ -68,7 +68,7 @@ namespace WT2EC.Tools.Turn
             {
                 command = new SqlCommand("UPDATE TS_TOOL SET TL_TOOL_TYPE_TURN_ID=@TL_TOOL_TYPE_TURN_ID, TL_INSERT_SIZE=@TL_INSERT_SIZE, TL_ANGLE=@TL_ANGLE, TL_INCLUDED_ANGLE=@TL_INCLUDED_ANGLE, TL_ANGLE_STORED_ID=@TL_ANGLE_STORED_ID, TL_RAKE_ANGLE=@TL_RAKE_ANGLE, TL_INCLINATION_ANGLE=@TL_INCLINATION_ANGLE, TL_INSERT_SIZE_STORED_ID=0 WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", sqlConnection);
                 // Turn tool type 0 is used for general turning tools.
-                command.Parameters.AddWithValue("@TL_TOOL_TYPE_TURN_ID", 0);
+                command.Parameters.AddWithValue("@TL_TOOL_TYPE_TURN_ID", (int)TurnToolType.Turn);
                 command.Parameters.AddWithValue("@TL_INSERT_SIZE", _cutterLength);
                 command.Parameters.AddWithValue("@TL_ANGLE", _cutterSideAngle);
                 command.Parameters.AddWithValue("@TL_INCLUDED_ANGLE", _cutterIncludedAngle);
