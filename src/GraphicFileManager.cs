@@ -61,12 +61,12 @@ namespace WT2EC {
                         // The angle is negated and the shift is derived from the shank. For
                         // example, with an angle of 90 degrees, a ShankLength of 50 and zero
                         // tracking distances, x = sin(90°)*50 = 50 and z = 0 - cos(90°)*50 = 0.
-                        MillRotateBinarySTL(Path.Combine(winToolGraphicDir, holeTool.WinToolID + ".stl"), Path.Combine(edgecamGraphicDir, Properties.Settings.Default.EdgeHoleHolderDir, holeTool.WinToolID + ".stl"), -holeTool._rotationAngle, System.Math.Sin(holeTool._rotationAngle * System.Math.PI / 180) * holeTool.ShankLength - holeTool.TrackingPointDistanceX, holeTool.TrackingPointDistanceZ - System.Math.Cos(holeTool._rotationAngle * System.Math.PI / 180) * holeTool.ShankLength);
+                        MillRotateBinarySTL(Path.Combine(winToolGraphicDir, holeTool.WinToolID + ".stl"), Path.Combine(edgecamGraphicDir, Properties.Settings.Default.EdgeHoleHolderDir, holeTool.WinToolID + ".stl"), -holeTool.RotationAngle, System.Math.Sin(holeTool.RotationAngle * System.Math.PI / 180) * holeTool.ShankLength - holeTool.TrackingPointDistanceX, holeTool.TrackingPointDistanceZ - System.Math.Cos(holeTool.RotationAngle * System.Math.PI / 180) * holeTool.ShankLength);
                         break;
                     case ToolCategory.Mill:
                         var millTool = (MillTool) tool;
-                        // Same transform as the hole case, using OrientionAngle as the angle.
-                        MillRotateBinarySTL(Path.Combine(winToolGraphicDir, millTool.WinToolID + ".stl"), Path.Combine(edgecamGraphicDir, Properties.Settings.Default.EdgeMillHolderDir, millTool.WinToolID + ".stl"), -millTool.OrientionAngle, System.Math.Sin(millTool.OrientionAngle * System.Math.PI  / 180) * millTool.ShankLength - millTool.TrackingPointDistanceX, millTool.TrackingPointDistanceZ - System.Math.Cos(millTool.OrientionAngle * System.Math.PI / 180) * millTool.ShankLength);
+                        // Same transform as the hole case, using OrientationAngle as the angle.
+                        MillRotateBinarySTL(Path.Combine(winToolGraphicDir, millTool.WinToolID + ".stl"), Path.Combine(edgecamGraphicDir, Properties.Settings.Default.EdgeMillHolderDir, millTool.WinToolID + ".stl"), -millTool.OrientationAngle, System.Math.Sin(millTool.OrientationAngle * System.Math.PI  / 180) * millTool.ShankLength - millTool.TrackingPointDistanceX, millTool.TrackingPointDistanceZ - System.Math.Cos(millTool.OrientationAngle * System.Math.PI / 180) * millTool.ShankLength);
                         break;
                     case ToolCategory.Turn:
                         var turnTool = (TurnTool) tool;
@@ -114,16 +114,14 @@ namespace WT2EC {
         /// example, (1, 0) at π/2 becomes (0, 1).
         /// </summary>
         private static void RotXY(ref double X, ref double Y, double Angle) {
-            var iSinA = System.Math.Sin(Angle);
-            var iCosA = System.Math.Cos(Angle);
+            var sinA = System.Math.Sin(Angle);
+            var cosA = System.Math.Cos(Angle);
             // The inputs are copied before writing, so the second formula still uses the original
             // X.
             var dX = X;
             var dY = Y;
-            var dXtmp = dX;
-            var dYtmp = dY;
-            X = 0 + dXtmp * iCosA - dYtmp * iSinA;
-            Y = 0 + dXtmp * iSinA + dYtmp * iCosA;
+            X = 0 + dX * cosA - dY * sinA;
+            Y = 0 + dX * sinA + dY * cosA;
         }
 
         /// <summary>
@@ -196,11 +194,11 @@ namespace WT2EC {
                 angle = angle * System.Math.PI / 180.0;
                 fsSource = File.OpenRead(source);
                 var brSource = new BinaryReader(fsSource);
-                var header1 = brSource.ReadBytes(80);
+                var header = brSource.ReadBytes(80);
                 var facetsCount = brSource.ReadUInt32();
                 fsDest = File.Create(dest);
                 var bwDest = new BinaryWriter(fsDest);
-                bwDest.Write(header1);
+                bwDest.Write(header);
                 // The output count equals the input count, since every facet read is written back.
                 // A file shorter than its count throws partway and leaves a truncated output.
                 bwDest.Write(facetsCount);
@@ -210,7 +208,7 @@ namespace WT2EC {
                     }
                     // The attribute word is read here to stay aligned with the next facet, and it
                     // is written back unchanged.
-                    var u16 = brSource.ReadUInt16();
+                    var attribute = brSource.ReadUInt16();
                     // Translate first, then rotate; swapping these two steps would change where
                     // the model lands.
                     for (var j = 3; j < 12; j += 3) {
@@ -234,7 +232,7 @@ namespace WT2EC {
                     bwDest.Write((float) stlData[9]);
                     bwDest.Write((float) stlData[10]);
                     bwDest.Write((float) stlData[11]);
-                    bwDest.Write(u16);
+                    bwDest.Write(attribute);
                 }
                 Log.LogEvents.Add(new AppEvent(DateTime.Now, "Stl rotation completed"));
             } catch (Exception ex) {
@@ -315,19 +313,19 @@ namespace WT2EC {
                 angle = angle * System.Math.PI / 180.0;
                 fsSource = File.OpenRead(source);
                 var brSource = new BinaryReader(fsSource);
-                var header1 = brSource.ReadBytes(80);
+                var header = brSource.ReadBytes(80);
                 var facetsCount = brSource.ReadUInt32();
                 fsDest = File.Create(dest);
                 // File.Create already truncates, so this line has no further effect.
                 fsDest.SetLength(0);
                 var bwDest = new BinaryWriter(fsDest);
-                bwDest.Write(header1);
+                bwDest.Write(header);
                 bwDest.Write(facetsCount);
                 for (var i = 0; i < facetsCount; i++) {
                     for (var j = 0; j < 12; j++) {
                         stlData[j] = brSource.ReadSingle();
                     }
-                    var u16 = brSource.ReadUInt16();
+                    var attribute = brSource.ReadUInt16();
                     // The sign flips must come before the rotation, because RotXY reads the
                     // flipped Z values.
                     stlData[1] *= -1;
@@ -355,7 +353,7 @@ namespace WT2EC {
                     bwDest.Write((float) stlData[9]);
                     bwDest.Write((float) stlData[10]);
                     bwDest.Write((float) stlData[11]);
-                    bwDest.Write(u16);
+                    bwDest.Write(attribute);
                 }
                 Log.LogEvents.Add(new AppEvent(DateTime.Now, "Stl rotation completed"));
             } catch (Exception ex) {

@@ -115,26 +115,26 @@ namespace WT2EC.Tools
                 // ap and ae are also carried over between levels, for the same reason.
                 double ap = 0;
                 double ae = 0;
-                foreach (XElement xeLevel2 in xeToolAssembly.Element("CutDataSet").Elements())
+                foreach (XElement xeLevel in xeToolAssembly.Element("CutDataSet").Elements())
                 {
                     // Only the first CutDataSet element is read; any later ones are ignored.
-                    foreach (XElement xeDataFiled in xeLevel2.Elements().Where(xse => xse.HasAttributes))
-                        switch (xeDataFiled.Attribute("name").Value)
+                    foreach (XElement xeDataField in xeLevel.Elements().Where(xse => xse.HasAttributes))
+                        switch (xeDataField.Attribute("name").Value)
                         {
                             case "ae":
-                                ae = Convert.ToDouble(xeDataFiled.Attribute("value").Value);
+                                ae = Convert.ToDouble(xeDataField.Attribute("value").Value);
                                 break;
                             case "ap":
-                                ap = Convert.ToDouble(xeDataFiled.Attribute("value").Value);
+                                ap = Convert.ToDouble(xeDataField.Attribute("value").Value);
                                 break;
                             case "F":
-                                cutData.Plunge = Convert.ToDouble(xeDataFiled.Attribute("value").Value);
+                                cutData.Plunge = Convert.ToDouble(xeDataField.Attribute("value").Value);
                                 break;
                             case "fz":
-                                cutData.Feedrate = Convert.ToDouble(xeDataFiled.Attribute("value").Value);
+                                cutData.Feedrate = Convert.ToDouble(xeDataField.Attribute("value").Value);
                                 break;
                             case "MatDesc":
-                                cutData.Description = xeDataFiled.Attribute("value").Value;
+                                cutData.Description = xeDataField.Attribute("value").Value;
                                 // Square brackets are stripped so the description matches the
                                 // material text stored in the database, e.g. "[Steel]" becomes
                                 // "Steel".
@@ -142,7 +142,7 @@ namespace WT2EC.Tools
                                 cutData.Description = cutData.Description.Replace("]", "");
                                 break;
                             case "S":
-                                cutData.Speed = Convert.ToDouble(xeDataFiled.Attribute("value").Value);
+                                cutData.Speed = Convert.ToDouble(xeDataField.Attribute("value").Value);
                                 break;
                         }
                     // Depth is the larger of the two cut depths, e.g. ap 2.5 and ae 1.2 give a

@@ -18,13 +18,13 @@ namespace WT2EC.Tools.Hole
         {
             // Only child elements that carry attributes are checked; each is expected to have both
             // "name" and "value", otherwise Attribute(...).Value throws.
-            foreach (XElement xeStockOverhangData in 
+            foreach (XElement xeParameter in 
                                     xeToolAssembly.Elements().Where(xse => xse.HasAttributes))
             {
-                switch (xeStockOverhangData.Attribute("name").Value)
+                switch (xeParameter.Attribute("name").Value)
                 {
                     case "CRadius":
-                        _cutterRadius = Convert.ToDouble(xeStockOverhangData.Attribute("value").Value);
+                        _cutterRadius = Convert.ToDouble(xeParameter.Attribute("value").Value);
                         break;
                 }
             }
@@ -45,22 +45,22 @@ namespace WT2EC.Tools.Hole
 
             // Picks the PartsArray entries that contain a PartID equal to partId and reads their
             // child settings. If several entries match, the last one read wins.
-            foreach (XElement xeEisData in
+            foreach (XElement xePartData in
                                                        xeToolAssembly.Element("PartsArray").Elements()
                                         .Where(xse => xse.Descendants().Any(xse2 => 
                                                 xse2.Attribute("name").Value == "PartID" &&
                                                 xse2.Attribute("value").Value == partId)).Elements())
             {
-                switch (xeEisData.Attribute("name").Value)
+                switch (xePartData.Attribute("name").Value)
                 {
                     case "AdjDMVal":
-                        _cutterDiameter = Convert.ToDouble(xeEisData.Attribute("value").Value);
+                        _cutterDiameter = Convert.ToDouble(xePartData.Attribute("value").Value);
                         break;
                     case "NeckDia":
-                        _shankDiameter = Convert.ToDouble(xeEisData.Attribute("value").Value);
+                        _shankDiameter = Convert.ToDouble(xePartData.Attribute("value").Value);
                         break;
                     case "ZInfluence":
-                        _shankLength = Convert.ToDouble(xeEisData.Attribute("value").Value);
+                        _shankLength = Convert.ToDouble(xePartData.Attribute("value").Value);
                         break;
                 }
             }

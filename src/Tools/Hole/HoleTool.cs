@@ -25,7 +25,7 @@ namespace WT2EC.Tools.Hole
         /// A get-only auto-property, so it can be assigned only in the constructor. It is filled
         /// from SumArcInfluence.
         /// </summary>
-        public double _rotationAngle { get; }
+        public double RotationAngle { get; }
 
         #endregion
 
@@ -57,7 +57,7 @@ namespace WT2EC.Tools.Hole
                         _cutterDiameter = Convert.ToDouble(xse.Attribute("value").Value);
                         break;
                     case "SumArcInfluence":
-                        _rotationAngle = Convert.ToDouble(xse.Attribute("value").Value);
+                        RotationAngle = Convert.ToDouble(xse.Attribute("value").Value);
                         break;
                     case "Teeth":
                         _teethNumber = Convert.ToInt32(xse.Attribute("value").Value);
@@ -123,7 +123,7 @@ namespace WT2EC.Tools.Hole
             {
                 //----------------------------
                 //Has the graphic file associated to the tool ?
-                GraphicFileType shankType = GraphicFileManager.hasGraphicFile(edgecamUserDirectory, ToolCategory.Hole, this);
+                GraphicFileType graphicFileType = GraphicFileManager.hasGraphicFile(edgecamUserDirectory, ToolCategory.Hole, this);
                 // The shank becomes the part beyond the flutes: ZInfluence 80 and CLength 30 give
                 // 50. hasGraphicFile is called before this, so it sees the unreduced value.
                 _shankLength -= _cutterLength;
@@ -133,7 +133,7 @@ namespace WT2EC.Tools.Hole
                 //Define the sql statement
                 sqlCommand = new SqlCommand(
                                             "UPDATE TS_TOOL SET " +
-                                                $"{(shankType == GraphicFileType.Dxf ? "TL_TOOL_GRAPHIC_FILE=@TL_TOOL_GRAPHIC_FILE," : string.Empty)}" +
+                                                $"{(graphicFileType == GraphicFileType.Dxf ? "TL_TOOL_GRAPHIC_FILE=@TL_TOOL_GRAPHIC_FILE," : string.Empty)}" +
                                                     "TL_FLUTE_LENGTH = @TL_FLUTE_LENGTH, " +
                                                         "TL_TEETH=@TL_TEETH, " +
                                                             "TL_HAND_OF_THREAD_ID=@TL_HAND_OF_THREAD_ID, " +
@@ -147,7 +147,7 @@ namespace WT2EC.Tools.Hole
 
                 // Must be added under the same condition as the column in the SQL text, or the
                 // statement fails on an undeclared parameter.
-                if (shankType == GraphicFileType.Dxf)
+                if (graphicFileType == GraphicFileType.Dxf)
                     sqlCommand.Parameters.AddWithValue("@TL_TOOL_GRAPHIC_FILE", $"{WinToolID}.csv");
 
 
@@ -155,7 +155,7 @@ namespace WT2EC.Tools.Hole
                 sqlCommand.Parameters.AddWithValue("@TL_TEETH", _teethNumber);
                 sqlCommand.Parameters.AddWithValue("@TL_HAND_OF_THREAD_ID", (int)_cuttingDirection);
                 // The shank is shown only when no graphic file was found.
-                sqlCommand.Parameters.AddWithValue("@TL_SHANK_VISIBILITY", shankType == GraphicFileType.None);
+                sqlCommand.Parameters.AddWithValue("@TL_SHANK_VISIBILITY", graphicFileType == GraphicFileType.None);
                 sqlCommand.Parameters.AddWithValue("@TL_SHANK_LENGTH", _shankLength);
 
                 // A zero or negative diameter omits both column and parameter, so the stored width
@@ -176,7 +176,7 @@ namespace WT2EC.Tools.Hole
                 //Mounting
                 sqlCommand = new SqlCommand(
                                             "UPDATE TS_MOUNTING SET " +
-                                                $"{(shankType != GraphicFileType.None ? "MNT_TOOL_GRAPHIC_FILE=@MNT_TOOL_GRAPHIC_FILE," : string.Empty)}" +
+                                                $"{(graphicFileType != GraphicFileType.None ? "MNT_TOOL_GRAPHIC_FILE=@MNT_TOOL_GRAPHIC_FILE," : string.Empty)}" +
                                                     "MNT_Z_OFFSET=@MNT_Z_OFFSET, " +
                                                         "MNT_GAUGE_Z=@MNT_GAUGE_Z " +
                                                             "WHERE " +
@@ -186,8 +186,8 @@ namespace WT2EC.Tools.Hole
 
                 // The file name is WinToolID plus .csv for DXF or .stl for STL, for example
                 // 1234.stl. TS_TOOL gets a file name only for DXF.
-                if (shankType != GraphicFileType.None)
-                    sqlCommand.Parameters.AddWithValue("@MNT_TOOL_GRAPHIC_FILE", $"{WinToolID}.{(shankType == GraphicFileType.Dxf ? "csv" : "stl")}");
+                if (graphicFileType != GraphicFileType.None)
+                    sqlCommand.Parameters.AddWithValue("@MNT_TOOL_GRAPHIC_FILE", $"{WinToolID}.{(graphicFileType == GraphicFileType.Dxf ? "csv" : "stl")}");
 
                 // Uses the reduced shank length, the same value written to TL_SHANK_LENGTH.
                 sqlCommand.Parameters.AddWithValue("@MNT_Z_OFFSET", _shankLength);

@@ -18,7 +18,7 @@ namespace WT2EC.Tools.Mill
         /// <summary>
         /// Read from SumArcInfluence.
         /// </summary>
-        public double OrientionAngle { get; }
+        public double OrientationAngle { get; }
 
         public MillTool(string edgecamUserDirectory, XElement xeToolAssembly, string connectionString)
             : base(xeToolAssembly, connectionString, ToolCategory.Mill)
@@ -39,7 +39,7 @@ namespace WT2EC.Tools.Mill
                         _cutterDiameter = Convert.ToDouble(xeGeometry.Attribute("value").Value);
                         break;
                     case "SumArcInfluence":
-                        OrientionAngle = Convert.ToDouble(xeGeometry.Attribute("value").Value);
+                        OrientationAngle = Convert.ToDouble(xeGeometry.Attribute("value").Value);
                         break;
                     case "Teeth":
                         _teethNumber = Convert.ToInt32(xeGeometry.Attribute("value").Value);

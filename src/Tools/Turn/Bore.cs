@@ -12,7 +12,7 @@ namespace WT2EC.Tools.Turn
     /// </summary>
     class Bore : TurnTool
     {
-        private double _inclinationangle;
+        private double _inclinationAngle;
         private double _rakeAngle;
         public Bore(string edgecamUserDirectory, XElement xeToolAssembly, string connectionString) : base(edgecamUserDirectory, xeToolAssembly, connectionString, ToolCategory.Turn)
         {
@@ -26,7 +26,7 @@ namespace WT2EC.Tools.Turn
                         _rakeAngle = Convert.ToDouble(xe.Attribute("value").Value);
                         break;
                     case "ArcInfluenceZ":
-                        _inclinationangle = Convert.ToDouble(xe.Attribute("value").Value);
+                        _inclinationAngle = Convert.ToDouble(xe.Attribute("value").Value);
                         break;
                     default:
                         break;
@@ -70,7 +70,7 @@ namespace WT2EC.Tools.Turn
                 // The side style stores the angle flag as 0 and any other style stores it as 1.
                 command.Parameters.AddWithValue("@TL_ANGLE_STORED_ID", _cutterSide == ToolSide.Side ? 0 : 1);
                 command.Parameters.AddWithValue("@TL_RAKE_ANGLE", _rakeAngle);
-                command.Parameters.AddWithValue("@TL_INCLINATION_ANGLE", _inclinationangle);
+                command.Parameters.AddWithValue("@TL_INCLINATION_ANGLE", _inclinationAngle);
                 command.Parameters.AddWithValue("@TL_TOOL_DESCRIPTION", ToolDescription);
                 // The connection opened here stays open for UpdateCutData and is closed in the
                 // finally block.

@@ -12,7 +12,7 @@ namespace WT2EC.Tools.Turn
     /// </summary>
     class Turn : TurnTool
     {
-        private double _inclinationangle;
+        private double _inclinationAngle;
         private double _rakeAngle;
         public Turn(string edgecamUserDirectory, XElement xeToolAssembly, string connectionString) : base(edgecamUserDirectory, xeToolAssembly, connectionString, ToolCategory.Turn)
         {
@@ -24,7 +24,7 @@ namespace WT2EC.Tools.Turn
                         _rakeAngle = Convert.ToDouble(xe.Attribute("value").Value);
                         break;
                     case "ArcInfluenceZ":
-                        _inclinationangle = Convert.ToDouble(xe.Attribute("value").Value);
+                        _inclinationAngle = Convert.ToDouble(xe.Attribute("value").Value);
                         break;
                     // CLength replaces the cutter length only when it is positive. A value of zero
                     // or below keeps the value set by the base class.
@@ -75,7 +75,7 @@ namespace WT2EC.Tools.Turn
                 // The side style stores the angle flag as 0 and all other styles store it as 1.
                 command.Parameters.AddWithValue("@TL_ANGLE_STORED_ID", _cutterSide == ToolSide.Side ? 0 : 1);
                 command.Parameters.AddWithValue("@TL_RAKE_ANGLE", _rakeAngle);
-                command.Parameters.AddWithValue("@TL_INCLINATION_ANGLE", _inclinationangle);
+                command.Parameters.AddWithValue("@TL_INCLINATION_ANGLE", _inclinationAngle);
                 command.Parameters.AddWithValue("@TL_TOOL_DESCRIPTION", ToolDescription);
                 // The connection is opened once here and reused by UpdateCutData.
                 if (sqlConnection.State == System.Data.ConnectionState.Closed) command.Connection.Open();
