@@ -138,7 +138,7 @@ namespace WT2EC {
                 var brSource = new BinaryReader(fsSource);
                 // Skips the 80-byte binary STL header; the count of facets follows it.
                 brSource.ReadChars(80);
-                var numberOfFacets = (long) brSource.ReadUInt32();
+                var numberOfFacets = brSource.ReadUInt32();
                 swDest = new StreamWriter(dest);
                 swDest.WriteLine("solid");
                 // Each facet is 12 floats (a normal followed by three vertices) plus a 2-byte
@@ -257,7 +257,7 @@ namespace WT2EC {
                 fsSource = File.OpenRead(source);
                 var brSource = new BinaryReader(fsSource);
                 brSource.ReadChars(80);
-                var numberOfFacets = (long) brSource.ReadUInt32();
+                var numberOfFacets = brSource.ReadUInt32();
                 swDest = new StreamWriter(dest);
                 swDest.WriteLine("solid");
                 for (var i = 0; i < numberOfFacets; i++) {

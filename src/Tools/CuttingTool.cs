@@ -148,8 +148,7 @@ namespace WT2EC.Tools
                     // Depth is the larger of the two cut depths, e.g. ap 2.5 and ae 1.2 give a
                     // depth of 2.5.
                     cutData.Depth = ap > ae ? ap : ae;
-                    // CutData's type is not shown, so whether each entry is a separate copy
-                    // depends on whether it is a struct or a class.
+                    // CutData is a struct, so each entry is a separate copy of the values read.
                     _cutDataList.Add(cutData);
                 }
             }

@@ -117,7 +117,7 @@ namespace WT2EC.Tools.Hole
                 // TL_SHANK_WIDTH is left out of the statement when no positive neck diameter was
                 // read, so the stored value is kept. The parameter below must follow the same
                 // condition.
-                sqlCommand = new SqlCommand("UPDATE TS_TOOL SET TL_TOOL_TYPE_HOLE_ID=@TL_TOOL_TYPE_HOLE_ID, TL_DIAMETER=@TL_DIAMETER, TL_FLUTE_LENGTH=@TL_FLUTE_LENGTH, TL_CORNER_RADIUS=@TL_CORNER_RADIUS, TL_SHANK_LENGTH=@TL_SHANK_LENGTH" + string.Format("{0}", (_shankDiameter > 0) ? ", TL_SHANK_WIDTH=@TL_SHANK_WIDTH" : string.Empty) + " WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", sqlConnection);
+                sqlCommand = new SqlCommand("UPDATE TS_TOOL SET TL_TOOL_TYPE_HOLE_ID=@TL_TOOL_TYPE_HOLE_ID, TL_DIAMETER=@TL_DIAMETER, TL_FLUTE_LENGTH=@TL_FLUTE_LENGTH, TL_CORNER_RADIUS=@TL_CORNER_RADIUS, TL_SHANK_LENGTH=@TL_SHANK_LENGTH" + ((_shankDiameter > 0) ? ", TL_SHANK_WIDTH=@TL_SHANK_WIDTH" : string.Empty) + " WHERE TL_TOOL_DESCRIPTION=@TL_TOOL_DESCRIPTION", sqlConnection);
                 // 3 is the hole-tool type id written for this class; the other classes write
                 // different ids.
                 sqlCommand.Parameters.AddWithValue("@TL_TOOL_TYPE_HOLE_ID", (int)HoleToolType.Bore);

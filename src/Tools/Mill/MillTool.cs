@@ -113,7 +113,7 @@ namespace WT2EC.Tools.Mill
                 sqlCommand.Parameters.AddWithValue("@TL_TEETH", _teethNumber);
                 sqlCommand.Parameters.AddWithValue("@TL_HAND_OF_THREAD_ID", (int)_cuttingDirection);
                 // The shank is hidden when a DXF profile supplies the tool outline.
-                sqlCommand.Parameters.AddWithValue("@TL_SHANK_VISIBILITY", graphicFileType == GraphicFileType.Dxf ? false : true);
+                sqlCommand.Parameters.AddWithValue("@TL_SHANK_VISIBILITY", graphicFileType != GraphicFileType.Dxf);
                 sqlCommand.Parameters.AddWithValue("@TL_SHANK_LENGTH", _shankLength);
                 if (_shankDiameter > 0) { sqlCommand.Parameters.AddWithValue("@TL_SHANK_WIDTH", _shankDiameter); }
                 sqlCommand.Parameters.AddWithValue("@TL_TOOL_DESCRIPTION", this.ToolDescription);

@@ -45,7 +45,7 @@ namespace WT2EC.Tools.Turn
             }
 
             if (UpdateTool(connectionString))
-                Log.LogEvents.Add(new AppEvent(DateTime.Now, $"Bore data inserted in the database"));
+                Log.LogEvents.Add(new AppEvent(DateTime.Now, "Bore data inserted in the database"));
         }
 
         /// <summary>

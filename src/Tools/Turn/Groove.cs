@@ -46,7 +46,7 @@ namespace WT2EC.Tools.Turn
             }
 
             if (UpdateTool(connectionString, edgecamUserDirectory))
-                Log.LogEvents.Add(new AppEvent(DateTime.Now, $"Groove data inserted in the database"));
+                Log.LogEvents.Add(new AppEvent(DateTime.Now, "Groove data inserted in the database"));
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace WT2EC.Tools.Turn
 
                 // The gauge point is reset to 0 only for side-style grooving tools. For other
                 // styles the column is left out, so its stored value is untouched.
-                command = new SqlCommand($"UPDATE TS_MOUNTING SET {(_cutterSide == ToolSide.Side ? $"MNT_GAUGE_POINT_ID=0, " : string.Empty)}MNT_HOLDER_OFFSET_ORIGIN=@MNT_HOLDER_OFFSET_ORIGIN, MNT_Z_OFFSET=@MNT_Z_OFFSET WHERE MNT_ID_CODE=@MNT_ID_CODE", sqlConnection);
+                command = new SqlCommand($"UPDATE TS_MOUNTING SET {(_cutterSide == ToolSide.Side ? "MNT_GAUGE_POINT_ID=0, " : string.Empty)}MNT_HOLDER_OFFSET_ORIGIN=@MNT_HOLDER_OFFSET_ORIGIN, MNT_Z_OFFSET=@MNT_Z_OFFSET WHERE MNT_ID_CODE=@MNT_ID_CODE", sqlConnection);
                 command.Parameters.AddWithValue("@MNT_HOLDER_OFFSET_ORIGIN", _cuttingDirection == CuttingDirection.Neutral ? 0 : 1);
                 // For STL graphics the negated Z offset is stored. Otherwise the shank length is
                 // stored.

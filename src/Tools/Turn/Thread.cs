@@ -66,7 +66,7 @@ namespace WT2EC.Tools.Turn
         /// </summary>
         /// <param name="connectionString">Connection string</param>
         /// <returns>Success indicator</returns>
-        private new bool UpdateTool(string connectionString, string edgecamUserDirectory)
+        private bool UpdateTool(string connectionString, string edgecamUserDirectory)
         {
 
             // control variables declaration
