@@ -11,7 +11,7 @@ using static WT2EC.Tests.ToolStoreHost;
 namespace WT2EC.Tests
 {
     /// <summary>
-    /// Jobs 5 to 8: deleting the tool store, the disabled delete, debug mode and the debug report.
+    /// Deleting the tool store, the disabled delete, debug mode and the debug report.
     /// </summary>
     public class ActionTests
     {

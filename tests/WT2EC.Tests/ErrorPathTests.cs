@@ -8,7 +8,7 @@ using static WT2EC.Tests.ToolStoreHost;
 namespace WT2EC.Tests
 {
     /// <summary>
-    /// Job 9: each error path shows its box and writes nothing it shouldn't.
+    /// Each error path shows its box and writes nothing it shouldn't.
     /// </summary>
     public class ErrorPathTests
     {

@@ -7,7 +7,7 @@ using static WT2EC.Tests.ToolStoreHost;
 namespace WT2EC.Tests
 {
     /// <summary>
-    /// Job 4: STL models moved into the tool store, DXF outlines through the converter.
+    /// STL models moved into the tool store, DXF outlines through the converter.
     /// </summary>
     public class GraphicTests
     {

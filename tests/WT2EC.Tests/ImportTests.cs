@@ -10,7 +10,7 @@ using static WT2EC.Tests.ToolStoreHost;
 namespace WT2EC.Tests
 {
     /// <summary>
-    /// Jobs 1 to 3: one tool, the whole export, every tool family, and the rules they rest on.
+    /// One tool, the whole export, every tool family, and the rules they rest on.
     /// </summary>
     public class ImportTests
     {
