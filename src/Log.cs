@@ -113,8 +113,8 @@ namespace WT2EC {
                 sw.WriteLine("  <div style=\"margin:10px; max-height:20%; overflow:auto\">");
                 sw.WriteLine("    <table cellpadding=\"10\" border=\"1\">");
                 sw.WriteLine("      <tr><th><b>Date</b></th><th><b>Class</b></th><th><b>Method</b></th><th><b>Error</b></th></tr>");
-                foreach (var appEvent in LogExceptions)
-                    sw.WriteLine("      <tr><td>{0}</td><td>{1}</td><td>{2}</td><td>{3}</td></tr>", appEvent.Date, appEvent.Class, appEvent.Method, appEvent.Error);
+                foreach (var appException in LogExceptions)
+                    sw.WriteLine("      <tr><td>{0}</td><td>{1}</td><td>{2}</td><td>{3}</td></tr>", appException.Date, appException.Class, appException.Method, appException.Error);
                 sw.WriteLine("    </table>");
                 sw.WriteLine("  </div>");
                 sw.WriteLine("</div>");
